@@ -1,0 +1,24 @@
+namespace Raltero.Metrics
+{
+    using System;
+    using Utils;
+
+    /// <summary>
+    /// Takes a snapshot of one property's id and value at the moment the event fires.
+    /// </summary>
+    public class MetricSystemDataArgs : EventArgs
+    {
+        public MetricSystemDataArgs(IMetricSystemDataProperty property)
+        {
+            Validation.CheckNotNull(property, "property");
+            this.Id = property.Id;
+            // Data is the property's MetricValue reference itself, so it reflects any later change
+            // to that value.
+            this.Data = property.Value;
+        }
+
+        private MetricValue Data { set; get; }
+
+        private MetricId Id { set; get; }
+    }
+}
