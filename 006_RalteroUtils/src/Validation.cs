@@ -485,7 +485,7 @@ namespace Raltero.Utils
 			if (value <= 0.0f)
 			{
 				throw new ArgumentOutOfRangeException(name ?? String.Empty,
-					string.Format("Value must be >= {0}", value));
+					string.Format("Value must be > {0}", 0));
 			}
 
 			return value;

@@ -62,10 +62,10 @@ namespace Raltero.Utils.Audit
 
         public override string ToString()
         {
-            // The printed time is read when the string is built, in UTC. The exception is not part
-            // of the text.
+            // The printed time is the one stored when the event was built, in UTC. The exception is
+            // not part of the text.
             return string.Format("{0} [{1}] {2}: {3}|{4}: {5}",
-                DateTime.UtcNow, Severity, Auditor, AuditType, AuditAction, Description);
+                when, Severity, Auditor, AuditType, AuditAction, Description);
         }
     }
 }

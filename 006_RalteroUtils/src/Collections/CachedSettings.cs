@@ -61,7 +61,7 @@ namespace Raltero.Utils.Collections
                 StreamWriter writer = new StreamWriter(Path, false);
                 try
                 {
-                    writer.Write(Json.Serialize(this.Properties));
+                    writer.Write(MiniJSON.Json.Serialize(this.Properties));
                     // Cleared only after a successful write, so a failed write stays dirty and can
                     // be retried. Under AutoCommit this clean transition does not commit again.
                     IsDirty = false;
@@ -233,7 +233,7 @@ namespace Raltero.Utils.Collections
                 {
                     // Content that is not a JSON object yields null here, and the Properties
                     // setter checks it with CheckNotNull.
-                    var settings = Json.Deserialize(reader.ReadToEnd()) as Dictionary<string, object>;
+                    var settings = MiniJSON.Json.Deserialize(reader.ReadToEnd()) as Dictionary<string, object>;
                     // Replaces the whole dictionary; no ItemChanged events are raised for the
                     // loaded keys.
                     Properties = settings;

@@ -67,6 +67,8 @@ namespace Raltero.Utils.Queue
 
 			try
 			{
+				var waitMaxWaitTime = maxWaitTime;
+				ActionCallback insertionTimeoutMaker = () => { throw new QueueFullException( string.Format( "The queue '{0}' is full", this.Name ) ); };
 				// Loop until we either hit the timeout, get the queue or the queue is at capacity.
 				do
 				{
@@ -114,8 +116,6 @@ namespace Raltero.Utils.Queue
 					// If this was our first failed attempt to insert an item, then update the wait start time.
 					startWaitTime = startWaitTime ?? DateTime.UtcNow;
 
-					var waitMaxWaitTime = maxWaitTime;
-					ActionCallback insertionTimeoutMaker = () => { throw new QueueFullException( string.Format( "The queue '{0}' is full", this.Name ) ); };
 
 					// Wait for a change then try again.
 					}
@@ -146,10 +146,9 @@ namespace Raltero.Utils.Queue
 				action();
 			}
 
-			// Only the time of day is compared. For example, a deadline of 00:00:01 checked at
-			// 23:59:59 gives a negative value, which is clamped to 0. With DateTime.MaxValue the
-			// result is at most about one day in milliseconds, not an infinite wait.
-			return Math.Max( 0, (int)( maxWaitTime.TimeOfDay.TotalMilliseconds - DateTime.UtcNow.TimeOfDay.TotalMilliseconds ) );
+			// The whole time is compared and the wait is capped at int.MaxValue milliseconds, so
+			// DateTime.MaxValue waits as long as a lock wait can.
+			return (int)Math.Max( 0, Math.Min( int.MaxValue, ( maxWaitTime - DateTime.UtcNow ).TotalMilliseconds ) );
 		}
 
 		/// <summary>
@@ -185,6 +184,8 @@ namespace Raltero.Utils.Queue
 
 			try
 			{
+				var waitMaxWaitTime = maxWaitTime;
+				ActionCallback timeoutMaker = () => { throw new QueueEmptyException( string.Format( "The queue '{0}' is empty", this.Name ) ); };
 				// Loop until we either hit the timeout or get an item from the queue.
 				do
 				{
@@ -227,8 +228,6 @@ namespace Raltero.Utils.Queue
 					// If this was our first failed attempt to get an item, then update the wait start time.
 					startWaitTime = startWaitTime ?? DateTime.UtcNow;
 
-					var waitMaxWaitTime = maxWaitTime;
-					ActionCallback timeoutMaker = () => { throw new QueueEmptyException( string.Format( "The queue '{0}' is empty", this.Name ) ); };
 
 					// Wait for a change then try again.
 				}

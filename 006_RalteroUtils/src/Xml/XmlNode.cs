@@ -108,7 +108,7 @@ namespace Raltero.Utils.Xml
 			int pnext = 0;
 			do
 			{
-				if ((amp) > pnext+1)
+				if ((amp) > pnext)
 				{
 					builder.Append(valueString, pnext, amp - pnext);
 				}

@@ -1,0 +1,11 @@
+namespace Raltero.Utils.Audit
+{
+	public enum AuditSeverity
+	{
+		Debug,
+		Info,
+		Warning,
+		Error,
+		UserAction
+	}
+}

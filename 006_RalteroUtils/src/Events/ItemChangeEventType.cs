@@ -1,0 +1,9 @@
+namespace Raltero.Utils.Events
+{
+	public enum ItemChangeEventType
+	{
+		Added,
+		Updated,
+		Removed
+	}
+}
