@@ -355,6 +355,11 @@ namespace Raltero.Api
             return (T)value;
         }
 
+        public T GetData<T>(string key)
+        {
+            return GetData(key, default(T));
+        }
+
         public bool IsEventType(AnalyticEventType eventType)
         {
             return EventType == eventType;

@@ -52,8 +52,7 @@ namespace Raltero.Api
             BundleId = bundleId;
             CurrencyCode = currencyCode;
             Price = price;
-            // The ralteroPrice argument is not used. Both keys receive the same price.
-            RalteroPrice = price;
+            RalteroPrice = ralteroPrice;
             TransactionId = transactionId;
             Origin = origin;            
             Quantity = quantity;
@@ -117,11 +116,5 @@ namespace Raltero.Api
         private const string RalteroPriceKey = "ralteroPriceUsd";
         private const string QuantityKey = "quantity";
         private const string OriginKey = "origin";
-    }
-
-    public static class PurchaseEventTypes
-    {
-        public static readonly AnalyticEventType Bundle = new AnalyticEventType("Bundle");
-        public static readonly AnalyticEventType Boost = new AnalyticEventType("Boost");
     }
 }

@@ -432,11 +432,11 @@ namespace Raltero.Api {
 		/// <param name="callback">Callback to remove.</param>
 		public void RemoveHardwareBackEventCallback(HardwareBackPressedHandler callback) {
 			Raltero.Utils.Validation.CheckNotNull(callback, "callback");
-			// After a removal, the first callback still in the list becomes the handler, whether
-			// or not it was the newest; with none left, back presses are dropped.
+			// After a removal, the newest callback still in the list becomes the handler; with none
+			// left, back presses are dropped.
 			hardwareBackHandlerStack.Remove(callback);
 			if (hardwareBackHandlerStack.Count > 0) {
-				OnHardwareBackPressed = hardwareBackHandlerStack[0];
+				OnHardwareBackPressed = hardwareBackHandlerStack[hardwareBackHandlerStack.Count - 1];
 			} else {
 				OnHardwareBackPressed = null;
 			}
@@ -486,12 +486,11 @@ namespace Raltero.Api {
 			ICrittercismService crittercismService = this.GetService<ICrittercismService>();
 			if (crittercismService != null) {
 				Raltero.Utils.Validation.CheckString(breadcrumb, "breadcrumb");
-				// Breadcrumbs longer than 140 characters are cut to their first 139 characters, so
-				// a 200 character breadcrumb is sent as 139. Nothing is checked or sent when no
-				// crash reporting service is registered.
+				// Breadcrumbs longer than 140 characters are cut to their first 140 characters.
+				// Nothing is checked or sent when no crash reporting service is registered.
 				if (breadcrumb.Length > 140) {
 					LogWarning(string.Format("Breadcrumb cannot exceed 140 characters: {0}", breadcrumb));
-					breadcrumb = breadcrumb.Substring(0, 139);
+					breadcrumb = breadcrumb.Substring(0, 140);
 				}
 
 				crittercismService.LeaveBreadcrumb(breadcrumb);
@@ -908,7 +907,7 @@ namespace Raltero.Api {
 					lock (typeof(RalteroApplication)) {
 						if (logWriter == null) {
 							var listWriter = new Raltero.Utils.LogWriter.ListLogWriter("temp");
-							var saveWriter = Raltero.Utils.LogWriter.NullLogWriter.Default;
+							var saveWriter = new UnityDebugLogWriter(typeof(RalteroApplication).Name);
 							((Raltero.Utils.LogWriter.ListLogWriter)listWriter).Replay(saveWriter);
 							logWriter = saveWriter;
 
@@ -927,9 +926,13 @@ namespace Raltero.Api {
 
 		[System.Diagnostics.Conditional("DEBUG")]
 		public static void LogDebug(object obj) {
+			if (obj != null) {
+				LogDebug(obj.ToString());
+			}
 		}
 		[System.Diagnostics.Conditional("DEBUG")]
 		public static void LogDebug(string formatString, params object[] args) {
+			LogDebug(string.Format(formatString, args));
 		}
 
 		[System.Diagnostics.Conditional("DEBUG")]
@@ -941,10 +944,12 @@ namespace Raltero.Api {
 		[System.Diagnostics.Conditional("DEBUG")]
 		public static void LogInfo(object obj) {
 			if (obj != null) {
+				LogInfo(obj.ToString());
 			}
 		}
 		[System.Diagnostics.Conditional("DEBUG")]
 		public static void LogInfo(string formatString, params object[] args) {
+			LogInfo(string.Format(formatString, args));
 		}
 
 

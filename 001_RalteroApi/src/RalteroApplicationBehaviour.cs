@@ -3,8 +3,18 @@ using UnityEngine;
 
 namespace Raltero.Api
 {
-    public class RalteroApplicationBehaviour : MonoBehaviour
+    public class RalteroApplicationBehaviour : MonoBehaviour, ICoroutineService
     {
+        public void StartCoroutine(string name, System.Collections.IEnumerator coroutine)
+        {
+            StartCoroutine(coroutine);
+        }
+
+        public void StartCoroutine(string owner, string name, System.Collections.IEnumerator coroutine)
+        {
+            StartCoroutine(coroutine);
+        }
+
         private EventHandler<ApplicationStateEventArgs> applicationStateChangedListeners;
         public event EventHandler<ApplicationStateEventArgs> ApplicationStateChanged
         {

@@ -26,6 +26,8 @@ namespace Raltero.Utils.Services
 
 		bool HasService(Type serviceType);
 
+		object this[Type serviceType] { get; }
+
 		IEnumerable<Type> Services { get; }
 
 		event EventHandler<ServiceChangeEventArgs> ServiceAdded;

@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using Raltero.Api;
+using Raltero.Platform;
+using Raltero.Start;
+using UnityEngine;
+
+namespace Raltero.Example
+{
+	/// <summary>
+	/// Plays the part of a Unity game: hands the start its app info and device, runs a few
+	/// seconds of frames with a pause and resume, then quits.
+	/// </summary>
+	public static class Program
+	{
+		class AppInfo : IRalteroAppInfo
+		{
+			public string ProductName { get { return "Raltero Example"; } }
+
+			public Version AppVersion { get { return new Version(1, 0, 0); } }
+		}
+
+		public static void Main(string[] args)
+		{
+			Application.persistentDataPath = Path.GetFullPath(args.Length > 0 ? args[0] : "example-data");
+			var device = new DevicePlatformProvider(MobilePlatform.Android, SimpleDeviceType.Phone, "Pixel", "pixel-7", 1080, 2400);
+
+			var start = new GameObject("Raltero").AddComponent<RalteroStart>();
+			start.PlatformProvider = device;
+			start.AppInfo = new AppInfo();
+
+			Engine.RunFrames(30, 0.1f);
+			RalteroApplication.LogWarning("Example running on {0}", device.Device);
+			Engine.Pause(true);
+			Engine.Pause(false);
+			Engine.RunFrames(30, 0.1f);
+			Engine.Quit();
+			Console.WriteLine("Platform received {0} analytics", device.ReceivedEvents.Count);
+		}
+	}
+}

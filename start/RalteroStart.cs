@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Raltero.Api;
+using Raltero.Utils.Json;
+using UnityEngine;
+
+namespace Raltero.Start
+{
+	/// <summary>
+	/// The component a game adds to its first scene. On its first frame it creates the
+	/// application with the host's platform provider and app info, then registers the SDK's
+	/// services from the settings file that ships beside it.
+	/// </summary>
+	public class RalteroStart : MonoBehaviour
+	{
+		public const string SettingsFileName = "raltero.settings.json";
+
+		public IPlatformProvider PlatformProvider;
+
+		public IRalteroAppInfo AppInfo;
+
+		public string SettingsPath = Path.Combine(AppContext.BaseDirectory, SettingsFileName);
+
+		void Start()
+		{
+			RalteroApplication.Create(PlatformProvider, AppInfo);
+			RegisterServices(RalteroApplication.Instance, JsonEncoder.ParseFile(SettingsPath));
+			RalteroApplication.LogInfo("{0} {1} started", AppInfo.ProductName, AppInfo.AppVersion);
+		}
+
+		private static void RegisterServices(RalteroApplication application, Dictionary<string, object> settings)
+		{
+			application.AddService<ICoroutineService>(application.RalteroBehaviour);
+			application.AddService<IRalteroConfiguration>(new RalteroConfiguration((Dictionary<string, object>)settings["configuration"]));
+			application.AddService<ICoreApplication>(new CoreApplication(Convert.ToBoolean(settings["debug"])));
+			application.AddService<IGameService>(new GameService());
+			application.AddService<IAnalyticEventService>(new AnalyticEventService());
+		}
+	}
+}
