@@ -29,7 +29,11 @@ namespace Raltero.Example
 			start.PlatformProvider = device;
 			start.AppInfo = new AppInfo();
 
+			Engine.Step(0.1f);
+			RalteroApplication.Instance.AddService<IBoostPurchaseService>(new StoreBillingService());
+			RalteroApplication.Instance.AddService<ICrittercismService>(new CrashReportingService());
 			Engine.RunFrames(30, 0.1f);
+			RalteroApplication.Instance.LeaveBreadcrumb("Example frames ran");
 			RalteroApplication.LogWarning("Example running on {0}", device.Device);
 			Engine.Pause(true);
 			Engine.Pause(false);

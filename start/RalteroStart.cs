@@ -35,6 +35,7 @@ namespace Raltero.Start
 			application.AddService<IRalteroConfiguration>(new RalteroConfiguration((Dictionary<string, object>)settings["configuration"]));
 			application.AddService<ICoreApplication>(new CoreApplication(Convert.ToBoolean(settings["debug"])));
 			application.AddService<IGameService>(new GameService());
+			application.AddService<IUserSettings>(new UserSettings(RalteroApplication.UserFolder));
 			application.AddService<IAnalyticEventService>(new AnalyticEventService());
 		}
 	}

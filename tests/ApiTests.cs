@@ -49,7 +49,7 @@ namespace Raltero.Tests
 			Assert.NotNull(app.AnalyticsService);
 			Assert.NotNull(app.AsyncDispatch);
 			Assert.True(app.HasService(typeof(IAnalyticEventService)));
-			Assert.Null(app.UserSettings);
+			Assert.NotNull(app.UserSettings);
 			Assert.Throws<ServiceNotAvailableException>(() => app.GetRequiredService<IInGameServices>());
 		}
 
