@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Raltero.Api;
 using Raltero.Platform;
 using Raltero.Start;
@@ -20,6 +21,18 @@ namespace Raltero.Example
 			public Version AppVersion { get { return new Version(1, 0, 0); } }
 		}
 
+		/// <summary>
+		/// Frames of a tenth of a second, in real time, so that replies from the server arrive.
+		/// </summary>
+		static void RunFrames(int frames)
+		{
+			for (int i = 0; i < frames; i++)
+			{
+				Engine.Step(0.1f);
+				Thread.Sleep(100);
+			}
+		}
+
 		public static void Main(string[] args)
 		{
 			Application.persistentDataPath = Path.GetFullPath(args.Length > 0 ? args[0] : "example-data");
@@ -32,12 +45,12 @@ namespace Raltero.Example
 			Engine.Step(0.1f);
 			RalteroApplication.Instance.AddService<IBoostPurchaseService>(new StoreBillingService());
 			RalteroApplication.Instance.AddService<ICrittercismService>(new CrashReportingService());
-			Engine.RunFrames(30, 0.1f);
+			RunFrames(30);
 			RalteroApplication.Instance.LeaveBreadcrumb("Example frames ran");
 			RalteroApplication.LogWarning("Example running on {0}", device.Device);
 			Engine.Pause(true);
 			Engine.Pause(false);
-			Engine.RunFrames(30, 0.1f);
+			RunFrames(30);
 			Engine.Quit();
 			Console.WriteLine("Platform received {0} analytics", device.ReceivedEvents.Count);
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Raltero.Api;
+using Raltero.Network;
 using Raltero.Utils.Json;
 using UnityEngine;
 
@@ -25,7 +26,9 @@ namespace Raltero.Start
 		void Start()
 		{
 			RalteroApplication.Create(PlatformProvider, AppInfo);
-			RegisterServices(RalteroApplication.Instance, JsonEncoder.ParseFile(SettingsPath));
+			var settings = JsonEncoder.ParseFile(SettingsPath);
+			CryptoUtility.LoadCertificate(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(SettingsPath)), (string)settings["proxy_certificate"]));
+			RegisterServices(RalteroApplication.Instance, settings);
 			RalteroApplication.LogInfo("{0} {1} started", AppInfo.ProductName, AppInfo.AppVersion);
 		}
 
@@ -36,6 +39,10 @@ namespace Raltero.Start
 			application.AddService<ICoreApplication>(new CoreApplication(Convert.ToBoolean(settings["debug"])));
 			application.AddService<IGameService>(new GameService());
 			application.AddService<IUserSettings>(new UserSettings(RalteroApplication.UserFolder));
+			var userService = new UserService();
+			application.AddService<IUserService>(userService);
+			var clientContext = new ClientContext((string)settings["proxy_server_url"], (string)settings["secret_key"]);
+			application.AddService<IProxyClient>(new ProxyClient(clientContext, userService));
 			application.AddService<IAnalyticEventService>(new AnalyticEventService());
 		}
 	}

@@ -72,11 +72,11 @@ namespace Raltero.Tests
 		[Fact]
 		public void A9_FeatureFlagsComeFromTheSettingsFile()
 		{
-			string settings = Path.Combine(TestApp.NewFolder(), "raltero.settings.json");
-			var data = JsonEncoder.ParseFile(Path.Combine(AppContext.BaseDirectory, "raltero.settings.json"));
-			((Dictionary<string, object>)data["configuration"])["announcements_feature_enabled"] = true;
-			((Dictionary<string, object>)data["configuration"])["cdn_url"] = "http://127.0.0.1/cdn";
-			JsonEncoder.SerializeToFile(data, settings);
+			string settings = TestApp.WriteSettings(configuration =>
+			{
+				configuration["announcements_feature_enabled"] = true;
+				configuration["cdn_url"] = "http://127.0.0.1/cdn";
+			});
 			var app = TestApp.Start(settingsPath: settings);
 			Assert.True(app.IsFeatureEnabled("ANNOUNCEMENTS_FEATURE_ENABLED"));
 			Assert.False(app.IsFeatureEnabled("boost_purchasing_available", true));

@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using Raltero.Api;
 using Raltero.Platform;
+using Raltero.ProxyServer;
 using Raltero.Start;
 using UnityEngine;
 using Xunit;
@@ -26,6 +27,49 @@ namespace Raltero.Tests
 
 		public static DevicePlatformProvider Device { get; private set; }
 
+		static StandInProxyServer server;
+		static string serverSettings;
+
+		/// <summary>
+		/// The stand-in game server, started once on a free port with a content folder.
+		/// </summary>
+		public static StandInProxyServer Server
+		{
+			get
+			{
+				if (server == null)
+				{
+					ContentFolder = NewFolder();
+					var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+					probe.Start();
+					int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+					probe.Stop();
+					server = new StandInProxyServer(port, "test-secret", ContentFolder, Path.Combine(AppContext.BaseDirectory, "proxy-key.pem"));
+					server.Start();
+					serverSettings = WriteSettings(configuration => { });
+				}
+				return server;
+			}
+		}
+
+		public static string ContentFolder { get; private set; }
+
+		/// <summary>
+		/// The shipped settings file, pointed at the stand-in server, with changes to its
+		/// configuration.
+		/// </summary>
+		public static string WriteSettings(Action<System.Collections.Generic.Dictionary<string, object>> change)
+		{
+			var settings = Raltero.Utils.Json.JsonEncoder.ParseFile(Path.Combine(AppContext.BaseDirectory, "raltero.settings.json"));
+			settings["proxy_server_url"] = string.Format("http://127.0.0.1:{0}/proxy", Server.Port);
+			settings["secret_key"] = "test-secret";
+			settings["proxy_certificate"] = Path.Combine(AppContext.BaseDirectory, "proxy.cer");
+			change((System.Collections.Generic.Dictionary<string, object>)settings["configuration"]);
+			string path = Path.Combine(NewFolder(), "raltero.settings.json");
+			Raltero.Utils.Json.JsonEncoder.SerializeToFile(settings, path);
+			return path;
+		}
+
 		public static RalteroApplication Start(string version = "1.0", string dataFolder = null, string settingsPath = null,
 			DevicePlatformProvider device = null)
 		{
@@ -36,7 +80,7 @@ namespace Raltero.Tests
 			var start = new GameObject("Raltero").AddComponent<RalteroStart>();
 			start.PlatformProvider = Device;
 			start.AppInfo = new AppInfo(version);
-			if (settingsPath != null) { start.SettingsPath = settingsPath; }
+			start.SettingsPath = settingsPath ?? (Server != null ? serverSettings : null);
 			Engine.Step(0.016f);
 			return RalteroApplication.Instance;
 		}

@@ -298,6 +298,81 @@ namespace Raltero.Api
 		void ReportEvent(IUserSession userSession, string category, string action, string campaignIdentifier, string label, IEnumerable<KeyValuePair<string, object>> extraData, AsyncResultHandler clientHandler);
 
 		void ReportAnalytic(IUserSession userSession, IEnumerable<KeyValuePair<string, object>> analyticData, AsyncResultHandler clientHandler);
+
+		void RegisterUser(string username, string password, string email, ProxyContextType context, IExternalUserData externalUserData, AsyncResultHandler clientHandler);
+
+		void UpgradeWithRegister(IUserSession userSession, string username, string password, string oldPassword, string email, IExternalUserData externalUserData, AsyncResultHandler clientHandler);
+
+		void UpgradeWithLogin(IUserSession userSession, string username, string password, AsyncResultHandler clientHandler);
+
+		void UpgradeWithLoginLinkProvider(IUserSession userSession, string username, string password, IExternalUserData externalUserData, AsyncResultHandler clientHandler);
+
+		void UpgradeWithProvider(IUserSession userSession, string provider, IExternalUserData externalUserData, AsyncResultHandler clientHandler);
+
+		void PurchaseTokens(IUserSession userSession, string paymentContext, IPlatformPurchase purchase, int inAppBillingVersion, string gameKeyword, AsyncResultHandler clientHandler);
+
+		void SyncCloudData(IUserSession userSession, string key, string jsonPayload, CloudSyncAction action, AsyncResultHandler clientHandler);
+	}
+
+	public enum CloudSyncAction
+	{
+		Save,
+		Load
+	}
+
+	/// <summary>
+	/// A store purchase whose receipt the proxy verifies; its fields travel with the request.
+	/// </summary>
+	public interface IPlatformPurchase : IJsonSerialization
+	{
+	}
+
+	public interface IVerifiedReceipt
+	{
+		long TokenBalance { get; }
+
+		IList<string> ProductIds { get; }
+
+		bool Duplicate { get; }
+	}
+
+	public interface ITokenBundleOffers : IEnumerable<TokenBundle>
+	{
+		string SaleImageUrl { get; }
+
+		bool HasTimer { get; }
+
+		long TokenSaleSecondsRemaining { get; }
+
+		bool HasPlatformProducts { get; }
+	}
+
+	public interface IRalteroLabel
+	{
+		string Text { get; }
+
+		string Color { get; }
+	}
+
+	public interface IRalteroTimer
+	{
+		IRalteroLabel TimerLabel { get; }
+
+		long SecondsRemaining { get; }
+
+		bool ShowTimer { get; }
+	}
+
+	public interface IRalteroNewsfeed
+	{
+		int Count { get; }
+	}
+
+	public interface IRalteroPromoTracker
+	{
+		string Title { get; }
+
+		long OodlesBalance { get; }
 	}
 
 	public interface IProxyClientPlus

@@ -26,6 +26,11 @@ namespace Raltero.Network
         /// Method must be a non-empty string. A null userSession makes GetProxyRequest use the
         /// session-less overload.
         /// </summary>
+        public ProxyRequestHandler(IUserSession userSession, string method, AsyncResultHandler clientHandler)
+            : this(userSession, method, clientHandler == null ? null : (AsyncResultHandlerEx)((result, userData) => clientHandler(result)))
+        {
+        }
+
         public ProxyRequestHandler(IUserSession userSession, string method, AsyncResultHandlerEx clientHandler = null)
         {
             Validation.CheckString(method, "method");
@@ -57,7 +62,7 @@ namespace Raltero.Network
         {
             get
             {
-                return AuditSeverity.Information;
+                return AuditSeverity.Info;
             }
         }
 
