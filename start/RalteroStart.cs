@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Raltero.Api;
 using Raltero.Network;
+using Raltero.NetworkPlus.Proxy;
 using Raltero.Utils.Json;
 using UnityEngine;
 
@@ -43,6 +44,10 @@ namespace Raltero.Start
 			application.AddService<IUserService>(userService);
 			var clientContext = new ClientContext((string)settings["proxy_server_url"], (string)settings["secret_key"]);
 			application.AddService<IProxyClient>(new ProxyClient(clientContext, userService));
+			if (application.RalteroConfiguration.UseProxyClientPlus)
+			{
+				application.AddService<IProxyClientPlus>(new ProxyClientPlus(clientContext));
+			}
 			application.AddService<IAnalyticEventService>(new AnalyticEventService());
 		}
 	}

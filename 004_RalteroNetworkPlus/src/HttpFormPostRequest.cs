@@ -39,27 +39,7 @@ namespace Raltero.NetworkPlus
         /// </summary>
         protected virtual StringBuilder CreateFormBody()
         {
-            StringBuilder sb = new StringBuilder();
-            foreach (KeyValuePair<string,object> kvp in FormParams)
-            {
-                if (sb.Length > 0)
-                {
-                    sb.Append('&');
-                }
-                sb.AppendFormat("{0}=", Uri.EscapeDataString(kvp.Key));
-                if (kvp.Value != null)
-                {
-                    if (kvp.Value is IDictionary)
-                    {
-                        sb.AppendFormat("{0}", Uri.EscapeDataString(Json.Serialize(kvp.Value)));
-                    }
-                    else
-                    {
-                        sb.AppendFormat("{0}", Uri.EscapeDataString(kvp.Value.ToString()));
-                    }
-                }
-            }
-            return sb;
+            return Raltero.Network.ProxyClientHelpers.CreateFormBody(FormParams);
         }
 
         protected override byte[] GetBody ()

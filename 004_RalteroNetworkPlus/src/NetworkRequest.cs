@@ -14,8 +14,8 @@ namespace Raltero.NetworkPlus
         protected NetworkRequest(Uri endpoint, AsyncResultHandlerEx clientHandler = null)
         {
             Validation.CheckNotNull(endpoint, "endpoint");
-            // Routes the completion result into Response. ClientHandler and MessageId are only
-            // written in this class.
+            // Routes the completion result into Response, which the reader of the response queue
+            // reads together with ClientHandler.
             CompletionRoutine = SetResponse;
             EndPoint = endpoint;
             ClientHandler = clientHandler;
@@ -44,15 +44,17 @@ namespace Raltero.NetworkPlus
         }
         private Guid messageId;
 
-        private AsyncCallResult Response
+        public AsyncCallResult Response
         {
-            set { response = value; }
+            get { return response; }
+            private set { response = value; }
         }
         private AsyncCallResult response;
 
-        private AsyncResultHandlerEx ClientHandler
+        public AsyncResultHandlerEx ClientHandler
         {
-            set { clientHandler = value; }
+            get { return clientHandler; }
+            private set { clientHandler = value; }
         }
         private AsyncResultHandlerEx clientHandler;
         #endregion

@@ -225,12 +225,12 @@ namespace Raltero.NetworkPlus.Proxy
             analyticsQueue.SendRequest(new RalteroProxyFormRequest(
                 ClientContext, new ReportAnalyticRequestHandler(userSession,
                                                                 analyticData, 
-                                                                DefaultHandler),auditHelper));
+                                                                DefaultHandler),AuditHelper));
         }
 
         public void ReportAnalytic(IUserSession userSession, IAnalyticEvent analyticEvent)
         {
-			ReportAnalytic(userSession, analyticEvent.EventData);
+			ReportAnalytic(userSession, analyticEvent.Serialize());
         }
 		
 		/// <summary>
@@ -246,7 +246,7 @@ namespace Raltero.NetworkPlus.Proxy
                     restEndpoint, 
                     RestPassThroughRequestHandler.RESTAction.GET,
                     null,
-                    clientHandler),auditHelper));
+                    clientHandler),AuditHelper));
         }
 
         public void RestGetRequest(String restEndpoint, IUserSession userSession, AsyncResultHandlerEx clientHandler)
@@ -258,7 +258,7 @@ namespace Raltero.NetworkPlus.Proxy
                     restEndpoint, 
                     RestPassThroughRequestHandler.RESTAction.GET,
                     null,
-                    clientHandler),auditHelper));
+                    clientHandler),AuditHelper));
         }
         
         public void RestPostRequest(String restEndpoint, IUserSession userSession, Dictionary<String, object> postparams, AsyncResultHandler clientHandler)
@@ -270,7 +270,7 @@ namespace Raltero.NetworkPlus.Proxy
                     restEndpoint, 
                     RestPassThroughRequestHandler.RESTAction.POST,
                     postparams,
-                    clientHandler),auditHelper));
+                    clientHandler),AuditHelper));
         }
 
         public void RestPostRequest(String restEndpoint, IUserSession userSession, Dictionary<String, object> postparams, AsyncResultHandlerEx clientHandler)
@@ -282,7 +282,7 @@ namespace Raltero.NetworkPlus.Proxy
                     restEndpoint, 
                     RestPassThroughRequestHandler.RESTAction.POST,
                     postparams,
-                    clientHandler),auditHelper));
+                    clientHandler),AuditHelper));
         }
         
         public void RestPutRequest(String restEndpoint, IUserSession userSession, String requestBody, AsyncResultHandler clientHandler)
@@ -298,7 +298,7 @@ namespace Raltero.NetworkPlus.Proxy
                     restEndpoint, 
                     RestPassThroughRequestHandler.RESTAction.PUT,
                     putparams,
-                    clientHandler),auditHelper));
+                    clientHandler),AuditHelper));
         }
 
         public void RestPutRequest(String restEndpoint, IUserSession userSession, String requestBody, AsyncResultHandlerEx clientHandler)
@@ -313,7 +313,7 @@ namespace Raltero.NetworkPlus.Proxy
                     restEndpoint,
                     RestPassThroughRequestHandler.RESTAction.PUT,
                     putparams,
-                    clientHandler),auditHelper));
+                    clientHandler),AuditHelper));
         }
         
         public void RestDeleteRequest(String restEndpoint, IUserSession userSession, AsyncResultHandler clientHandler)
@@ -325,7 +325,7 @@ namespace Raltero.NetworkPlus.Proxy
                     restEndpoint, 
                     RestPassThroughRequestHandler.RESTAction.DELETE,
                     null,
-                    clientHandler),auditHelper));
+                    clientHandler),AuditHelper));
         }
 
         public void RestDeleteRequest(String restEndpoint, IUserSession userSession, AsyncResultHandlerEx clientHandler)
@@ -335,7 +335,7 @@ namespace Raltero.NetworkPlus.Proxy
                                                                                    restEndpoint, 
                                                                                    RestPassThroughRequestHandler.RESTAction.DELETE,
                                                                                    null,
-                                                                                   clientHandler),auditHelper));
+                                                                                   clientHandler),AuditHelper));
         }
     }
 }

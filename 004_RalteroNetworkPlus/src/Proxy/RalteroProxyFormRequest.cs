@@ -31,15 +31,7 @@ namespace Raltero.NetworkPlus.Proxy
             RequestHandler = requestHandler;
             AuditHelper = auditHelper;
 
-            FormParams = new Dictionary<string, object>();
-            var gameRequest = requestHandler.GetGameRequest();
-            if (gameRequest != null)
-            {
-                FormParams.Add("game_request", gameRequest);
-            }
-            var ralteroRequest = requestHandler.GetProxyRequest(clientContext);
-            Validation.CheckNotNull(ralteroRequest, "ralteroRequest");
-            FormParams.Add("raltero_request", ralteroRequest);
+            FormParams = ProxyClientHelpers.CreateFormParams(clientContext, requestHandler);
         }
 
         #endregion
@@ -106,43 +98,13 @@ namespace Raltero.NetworkPlus.Proxy
         /// <returns>The signature.</returns>
         private string CreateSignature()
         {
-            // The signed text is "game_request=<json>&raltero_request=<json>&", followed by the
-            // secret key, the session id if any, and the timestamp. The server must rebuild
-            // exactly these bytes, so any change to order, serialization or the trailing '&'
-            // breaks verification.
-            var sb = new StringBuilder();
-            // The ordered version of the form body is ONLY the game/raltero request data.
-            object gameRequest;
-            if (FormParams.TryGetValue("game_request", out gameRequest))
-            {
-                sb.AppendFormat("game_request={0}&", Json.Serialize(gameRequest));
-            }
-            gameRequest = FormParams["raltero_request"];
-            object ralteroTimestamp = ((IDictionary)gameRequest)["timestamp"];
-            sb.AppendFormat("raltero_request={0}&", Json.Serialize(gameRequest));
-
+            string signedText;
+            string signature = ClientContext.CreateSignature(FormParams, RequestHandler.SessionId, out signedText);
             if ( AuditHelper != null )
             {
-                AuditHelper.AuditDebug(RequestHandler.AuditAction, ProxyClient.RawRequestVerb, sb.ToString());
+                AuditHelper.AuditDebug(RequestHandler.AuditAction, ProxyClient.RawRequestVerb, signedText);
             }
-
-            // The string to be signed for the signature is the request data, plus secret key, session key and a timestamp
-            // in a specific order.
-            var strToSign = new StringBuilder();
-            strToSign.Append(ClientContext.SecretKey);
-            if (RequestHandler.SessionId != null)
-            {
-                strToSign.Append(RequestHandler.SessionId);
-            }
-            // The timestamp is appended with its default string form, so a change to its type
-            // changes the signature.
-            strToSign.Append(ralteroTimestamp);
-
-            // The hex MD5 of the payload plus strToSign becomes the HMAC key, and strToSign alone
-            // is the HMAC input.
-            var key = CryptoUtility.ByteArrayToHexString(CryptoUtility.ComputeMd5Hash(sb.ToString() + strToSign));
-
-            return CryptoUtility.HMACUsingSHA256(strToSign.ToString(), key, false);
+            return signature;
         }
         #endregion
 

@@ -11,12 +11,13 @@ namespace Raltero.Utils.Queue
 	}
 
 	/// <summary>
-	/// Disabled: a rejected result is retried by the same worker after the policy's wait.
+	/// Enabled: the worker waits out the retry time and runs the operation again. Disabled: the
+	/// worker moves on, and the operation goes back on the queue once the retry time is over.
 	/// </summary>
 	public enum RetryWaitSemantics
 	{
-		Disabled,
-		Enabled
+		Enabled,
+		Disabled
 	}
 
 	public interface IQueueRetryPolicy

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace Raltero.Utils.Queue
 {
@@ -266,6 +267,8 @@ namespace Raltero.Utils.Queue
 				}
 				else
 				{
+					// The worker is free at once; the operation is queued again after the wait.
+					Task.Delay( retryTimeout.Value ).ContinueWith( delay => this.operationQueue.Insert( operation ) );
 					isCompleted = true;
 				}
 			}
