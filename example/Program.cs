@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Collections.Generic;
 using Raltero.Api;
+using Raltero.Metrics;
 using Raltero.Platform;
 using Raltero.Start;
 using UnityEngine;
@@ -14,6 +16,23 @@ namespace Raltero.Example
 	/// </summary>
 	public static class Program
 	{
+		/// <summary>
+		/// The game's own event: a spin that won some tokens.
+		/// </summary>
+		class SpinEvent : IGameEvent
+		{
+			public SpinEvent(ulong won)
+			{
+				Properties = new Dictionary<string, IGameEventProperty> { { "spins", new AccumulativeGameEventProperty(1) }, { "won", new AccumulativeGameEventProperty(won) } };
+			}
+
+			public string GameEventMetricPath { get { return "example/slots"; } }
+
+			public string EventName { get { return "Spin"; } }
+
+			public Dictionary<string, IGameEventProperty> Properties { get; private set; }
+		}
+
 		class AppInfo : IRalteroAppInfo
 		{
 			public string ProductName { get { return "Raltero Example"; } }
@@ -46,11 +65,16 @@ namespace Raltero.Example
 			RalteroApplication.Instance.AddService<IBoostPurchaseService>(new StoreBillingService());
 			RalteroApplication.Instance.AddService<ICrittercismService>(new CrashReportingService());
 			RunFrames(30);
+			var metrics = RalteroApplication.Instance.GetService<IMetricSystemService>();
+			Console.WriteLine("Metrics loaded: {0}", string.Join(", ", metrics.GetAllCurrentMetricValues()));
+			RalteroApplication.Instance.GetService<IGameEventService>().HandleGameEvent(new SpinEvent(250));
+			RalteroApplication.Instance.GetService<IGameEventService>().HandleGameEvent(new SpinEvent(0));
 			RalteroApplication.Instance.LeaveBreadcrumb("Example frames ran");
 			RalteroApplication.LogWarning("Example running on {0}", device.Device);
 			Engine.Pause(true);
 			Engine.Pause(false);
 			RunFrames(30);
+			Console.WriteLine("Metrics now: {0}", string.Join(", ", metrics.GetAllCurrentMetricValues()));
 			Engine.Quit();
 			Console.WriteLine("Platform received {0} analytics", device.ReceivedEvents.Count);
 		}

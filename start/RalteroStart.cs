@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Raltero.Api;
+using Raltero.Metrics;
 using Raltero.Network;
 using Raltero.NetworkPlus.Proxy;
 using Raltero.Utils.Json;
@@ -49,6 +50,8 @@ namespace Raltero.Start
 				application.AddService<IProxyClientPlus>(new ProxyClientPlus(clientContext));
 			}
 			application.AddService<IAnalyticEventService>(new AnalyticEventService());
+			application.AddService<IGameEventService>(new GameEventService());
+			application.AddService<IMetricSystemService>(new MetricSystemService(Path.Combine(RalteroApplication.UserFolder, "metrics")));
 		}
 	}
 }

@@ -214,8 +214,9 @@ namespace Raltero.Metrics
                 return null;
             }
 
-            // One segment left means this node is the end of the path.
-            if (path.Count == 1)
+            // One segment left means this node is the end of the path. The root is never the end,
+            // so a one-part path gets a child of its own.
+            if (path.Count == 1 && !this.IsRootNode())
             {
                 return this;
             }
