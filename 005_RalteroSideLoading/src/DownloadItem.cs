@@ -83,7 +83,7 @@ namespace Raltero.SideLoading
                     // Once completed, the actual bytes read replace any estimate. Otherwise the
                     // tracker's reported size is used if positive, else ExpectedSize, and 0 means
                     // unknown.
-                    if (DownloadTracker.IsFinal && DownloadTracker.State == DownloadTracker.DownloadState.DownloadCompleted)
+                    if (DownloadTracker.IsFinal && DownloadTracker.State == DownloadTracker.DownloadState.Complete)
                     {
                         size = (long)DownloadTracker.BytesRead;
                     }
@@ -108,11 +108,11 @@ namespace Raltero.SideLoading
             DownloadTracker tracker = (DownloadTracker)sender;
             switch (tracker.State)
             {
-                case DownloadTracker.DownloadState.DownloadStarted:
+                case DownloadTracker.DownloadState.Started:
                     this.DownloadStats.WhenStarted = DateTime.UtcNow;
                     break;
 
-                case DownloadTracker.DownloadState.DownloadCompleted:
+                case DownloadTracker.DownloadState.Complete:
                     this.DownloadStats.WhenCompleted = DateTime.UtcNow;
                     ++this.DownloadStats.CompletedItems;
                     // Only completed items add to TotalBytes; bytes from failed or cancelled
@@ -123,8 +123,8 @@ namespace Raltero.SideLoading
                     tracker.StateChanged -= this.HandleStateChanged;
                     break;
 
-                case DownloadTracker.DownloadState.DownloadCancelled:
-                case DownloadTracker.DownloadState.DownloadFailed:
+                case DownloadTracker.DownloadState.Cancelled:
+                case DownloadTracker.DownloadState.Failed:
                     ++this.DownloadStats.NonCompletedItems;
 
                     // We're no longer interested in listening for this event.

@@ -97,7 +97,7 @@ namespace Raltero.SideLoading
                                 if (downloadItem.DownloadTracker.IsFinal)
                                 {
                                     if (downloadItem.DownloadTracker.State ==
-                                        DownloadTracker.DownloadState.DownloadCompleted)
+                                        DownloadTracker.DownloadState.Complete)
                                     {
                                         totalBytes += downloadItem.DownloadTracker.BytesRead;
                                     }
@@ -294,18 +294,18 @@ namespace Raltero.SideLoading
 
             switch (downloadTracker.State)
             {
-                case DownloadTracker.DownloadState.DownloadStarted:
+                case DownloadTracker.DownloadState.Started:
                     // Sizes may become known once a transfer starts, so the total is recalculated.
                     CalculateTotalSize();
                     break;
 
-                case DownloadTracker.DownloadState.DownloadProgressChanged:
+                case DownloadTracker.DownloadState.Active:
                     OnActive();
                     break;
 
-                case DownloadTracker.DownloadState.DownloadCompleted:
-                case DownloadTracker.DownloadState.DownloadCancelled:
-                case DownloadTracker.DownloadState.DownloadFailed:
+                case DownloadTracker.DownloadState.Complete:
+                case DownloadTracker.DownloadState.Cancelled:
+                case DownloadTracker.DownloadState.Failed:
                     // Unsubscribe on any final state; each tracker reports completion to the set
                     // once.
                     downloadTracker.StateChanged -= HandleStateChanged;

@@ -1,0 +1,61 @@
+namespace Raltero.SideLoading
+{
+    using System;
+    using System.IO;
+    using System.Threading;
+    using Raltero.Utils;
+    using Raltero.Utils.Net;
+    using UnityEngine.Networking;
+
+    /// <summary>
+    /// Downloads through the engine's web request, for URLs the HTTP client cannot open, such as
+    /// files inside the application package (jar:).
+    /// </summary>
+    public class UnityWebRequestState : IWebRequestState
+    {
+        private readonly ManualResetEvent resumeEvent = new ManualResetEvent(true);
+        private string url;
+        private IDataReceiver dataReceiver;
+
+        public ulong BytesRead { get; private set; }
+
+        public float PercentComplete { get; private set; }
+
+        public void Init(string url, IDataReceiver dataReceiver, DateTime ifModifiedSince)
+        {
+            this.url = Validation.CheckString(url, "url");
+            this.dataReceiver = Validation.CheckNotNull(dataReceiver, "dataReceiver");
+        }
+
+        public void Start()
+        {
+            UnityWebRequest request = UnityWebRequest.Get(url);
+            request.SendWebRequest().completed += operation => this.Deliver(request);
+        }
+
+        public void Pause(bool pause)
+        {
+            if (pause) { resumeEvent.Reset(); }
+            else { resumeEvent.Set(); }
+        }
+
+        /// <summary>
+        /// Hands the whole reply to the receiver once the request is done and not paused.
+        /// </summary>
+        private void Deliver(UnityWebRequest request)
+        {
+            resumeEvent.WaitOne();
+            if (request.error != null)
+            {
+                dataReceiver.OnFailed(new IOException(request.error));
+                return;
+            }
+            byte[] data = request.downloadHandler.data;
+            dataReceiver.OnStart(url, data.Length);
+            BytesRead = (ulong)data.Length;
+            PercentComplete = 1;
+            dataReceiver.OnDataReceived(data, data.Length);
+            dataReceiver.OnComplete();
+        }
+    }
+}
