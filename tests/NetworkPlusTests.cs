@@ -23,11 +23,16 @@ namespace Raltero.Tests
 			var plus = Assert.IsType<ProxyClientPlus>(app.GetService<IProxyClientPlus>());
 			IUserSession session = NetworkTests.Await(h => app.GetService<IProxyClient>().RegisterUser("plus" + Guid.NewGuid().ToString("N").Substring(0, 8), "pw", null, ProxyContextType.RALTERO, null, h)).GetResult<IUserSession>();
 
+			var audits = new List<Raltero.Utils.Audit.AuditEventArgs>();
+			EventHandler<Raltero.Utils.Audit.AuditEventArgs> audited = (s, e) => { lock (audits) audits.Add(e); };
+			Raltero.Utils.Audit.AuditLog.Audits += audited;
 			app.SendAnalyticsEvent(new AutoSpinGameAnalytic("slots", 25));
 			plus.ReportAnalytic(session, new AppRatingAnalytic(AppRatingAction.RateNow));
 			NetworkTests.WaitFor(() => TestApp.Server.Received.ToArray().Contains("reportAnalyticEvent Game/AutoSpin/Start"));
 			NetworkTests.WaitFor(() => TestApp.Server.Received.ToArray().Contains("reportAnalyticEvent Application/AppRating/Complete"));
 
+			Raltero.Utils.Audit.AuditLog.Audits -= audited;
+			lock (audits) Assert.Contains(audits, a => a.Auditor == "ProxyClientPlus" && a.AuditAction == ProxyClient.RawRequestVerb && a.Description.Contains("Game"));
 			var get = NetworkTests.Await(h => plus.RestGetRequest("/games", session, h)).GetResult<Dictionary<string, object>>();
 			Assert.Equal("GET", get["action"]);
 			Assert.Equal(session.Username, get["user"]);
