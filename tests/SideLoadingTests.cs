@@ -104,6 +104,9 @@ namespace Raltero.Tests
 			set.Update += (s, e) => Interlocked.Increment(ref updates);
 			set.DownloadComplete += (s, e) => done.Set();
 			set.Start();
+			set.Pause(true);
+			Assert.False(done.Wait(500));
+			set.Pause(false);
 			Assert.True(done.Wait(20000));
 
 			Assert.Equal(new[] { "jar", "missing", "poker", "slots" }, items.OrderBy(i => i));
