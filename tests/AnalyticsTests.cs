@@ -120,7 +120,7 @@ namespace Raltero.Tests
 			Assert.True(app.BoostPurchasingAvailable);
 			AsyncCallResult<bool> paid = null;
 			app.PurchaseBoost("boost1", "Buy?", new Texture2D(2, 2), r => paid = r);
-			Engine.RunFrames(3, 0.016f);
+			NetworkTests.WaitFor(() => paid != null);
 			Assert.False(paid.Result);
 		}
 

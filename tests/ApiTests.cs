@@ -145,7 +145,7 @@ namespace Raltero.Tests
 			app.DispatchAsyncResult<int>(r => got.Add(r.Result), new AsyncCallResult<int>(2));
 			app.DispatchAsyncResult((r, data) => got.Add(data), new AsyncCallResult(null), "three");
 			Assert.Empty(got);
-			Engine.RunFrames(30, 0.016f);
+			NetworkTests.WaitFor(() => got.Count == 3);
 			Assert.Equal(new object[] { "one", 2, "three" }, got);
 		}
 

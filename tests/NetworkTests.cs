@@ -151,8 +151,8 @@ namespace Raltero.Tests
 		{
 			TestApp.Server.Received.Clear();
 			var app = TestApp.Start();
-			WaitFor(() => TestApp.Server.Received.Any(l => l.StartsWith("notifyDownload")));
-			Assert.Contains(TestApp.Server.Received.ToArray(), l => l.StartsWith("notifyFirstLaunch appVersion=\"1.0\""));
+			WaitFor(() => TestApp.Server.Received.ToArray().Any(l => l.StartsWith("notifyDownload referrer=\"organic\"")));
+			WaitFor(() => TestApp.Server.Received.ToArray().Any(l => l.StartsWith("notifyFirstLaunch appVersion=\"1.0\"")));
 			Register(app, Unique("dave"), "pw");
 			Engine.Pause(false);
 			app.SendAnalyticsEvent(new BundlePurchaseAnalytic("dave", "tokens_small", 1.99f, 1.99f, "USD", "tx-9"));

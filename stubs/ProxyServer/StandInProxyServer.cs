@@ -2,6 +2,7 @@
 // SDK sends as signed form posts, keeps users, sessions, balances and cloud data in memory, and
 // serves content files from a folder. It listens on 127.0.0.1 only.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -40,7 +41,7 @@ namespace Raltero.ProxyServer
 			this.contentFolder = contentFolder;
 			privateKey.ImportFromPem(File.ReadAllText(privateKeyPath));
 			Port = port;
-			Received = new List<string>();
+			Received = new ConcurrentQueue<string>();
 			listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
 		}
 
@@ -49,7 +50,7 @@ namespace Raltero.ProxyServer
 		/// <summary>
 		/// One line for each proxy method answered, as printed.
 		/// </summary>
-		public List<string> Received { get; private set; }
+		public ConcurrentQueue<string> Received { get; private set; }
 
 		public void Start()
 		{
@@ -134,7 +135,7 @@ namespace Raltero.ProxyServer
 				if (sessionId != null && !sessions.TryGetValue(sessionId, out account)) { return Error("invalidSession", 403); }
 				JsonObject reply = Handle(method, request, parameters, account);
 				string line = string.Format("{0} {1}", method, Describe(method, parameters));
-				Received.Add(line);
+				Received.Enqueue(line);
 				Console.WriteLine(line);
 				return reply;
 			}
