@@ -24,9 +24,7 @@ namespace Raltero.Tests
 	{
 		static string TempPath(string name)
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "raltero-tests", Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			return Path.Combine(dir, name);
+			return Path.Combine(TestApp.NewFolder(), name);
 		}
 
 		[Fact]
