@@ -42,6 +42,22 @@ namespace Raltero.Tests
 			new GameObject("Camera - InGameDialogue", typeof(Camera)).GetComponent<Camera>().enabled = false;
 		}
 
+		class Receiver : MonoBehaviour
+		{
+			public static List<string> Calls = new List<string>();
+			void Confirmed() { Calls.Add("confirm"); }
+			void Cancelled() { Calls.Add("cancel"); }
+		}
+
+		static void SetReceivers()
+		{
+			var receiver = new GameObject("receiver", typeof(Receiver));
+			RalteroDialogue.Instance.receiverOnConfirm = receiver;
+			RalteroDialogue.Instance.receiverOnConfirmTriggerFunctionName = "Confirmed";
+			RalteroDialogue.Instance.receiverOnCancel = receiver;
+			RalteroDialogue.Instance.receiverOnCancelTriggerFunctionName = "Cancelled";
+		}
+
 		[Fact]
 		public void A8_DialogueButtonResultAndModalRelease()
 		{
@@ -51,6 +67,8 @@ namespace Raltero.Tests
 			BuildDialogueScene();
 			var results = new List<RalteroDialogue.DialogueResult>();
 			RalteroDialogue.ShowConfirmation("Sure?", "Really", r => results.Add(r.Result));
+			Receiver.Calls.Clear();
+			SetReceivers();
 			Assert.True(app.IsModal);
 			Assert.True(GameObject.Find("Camera - InGameDialogue").GetComponent<Camera>().enabled);
 			Assert.NotNull(GameObject.Find("GameDialoguePanel").transform.FindChild("_dialogPosition").FindChild("ConfirmationDialog(Clone)"));
@@ -65,8 +83,10 @@ namespace Raltero.Tests
 			Assert.True(app.IsModal);
 			Assert.Equal(RalteroDialogue.DialogueType.buyTokensInGame, RalteroDialogue.Instance.dialogueType);
 			Assert.NotNull(GameObject.Find("BuyDialog(Clone)"));
+			SetReceivers();
 			RalteroDialogue.Instance.cancel(null);
 			Assert.False(app.IsModal);
+			Assert.Equal(new[] { "cancel" }, Receiver.Calls);
 		}
 
 		[Fact]

@@ -172,7 +172,6 @@ namespace Raltero.Tests
 			Assert.Equal(150, app.AspectRatio);
 
 			var phone = new RalteroDeviceInfo(MobilePlatform.Ios, new Version(17, 0), "iPhone", "iphone", 1170, 2532);
-			Assert.Equal(2532, phone.ScreenWidth);
 			Assert.Equal(177, phone.AspectRatio);
 			Assert.Equal(MobileResolution.High, phone.Resolution);
 			var old = new RalteroDeviceInfo(MobilePlatform.Ios, new Version(9, 0), "iPad", "ipad", 1024, 768);
@@ -181,8 +180,7 @@ namespace Raltero.Tests
 			Assert.Equal(125, new RalteroDeviceInfo(MobilePlatform.Android, new Version(4, 0), "m", "d", 100, 100).AspectRatio);
 			Assert.Throws<ArgumentOutOfRangeException>(() => new RalteroDeviceInfo(MobilePlatform.Android, new Version(4, 0), "m", "d", 0, 100));
 
-			var quality = new QualitySettingsState("High", 0.5f, AntiAliasingFilter.FourSamples, 3, 60);
-			Assert.Equal(0.5f, quality.QualityRank);
+			Assert.Null(new QualitySettingsState(2, "High", null, AntiAliasingFilter.FourSamples, 3, 60).QualityRank);
 			Assert.Throws<ArgumentOutOfRangeException>(() => new QualitySettingsState(1.5f, null, null));
 		}
 

@@ -154,17 +154,22 @@ namespace Raltero.Tests
 			WaitFor(() => TestApp.Server.Received.ToArray().Any(l => l.StartsWith("notifyDownload referrer=\"organic\"")));
 			WaitFor(() => TestApp.Server.Received.ToArray().Any(l => l.StartsWith("notifyFirstLaunch appVersion=\"1.0\"")));
 			Register(app, Unique("dave"), "pw");
-			Engine.Pause(false);
 			app.SendAnalyticsEvent(new BundlePurchaseAnalytic("dave", "tokens_small", 1.99f, 1.99f, "USD", "tx-9"));
 			app.SendAnalyticsEvent(new RegisterUserAnalytic("dave", "d@example.com", LoginProviderType.Raltero));
 			app.SendAnalyticsEvent(new AnnouncementClickedAnalytic("spring", "buy", "http://127.0.0.1/offer"));
 			RalteroApplication.LogError("Something broke");
+			Engine.Pause(true);
+			Engine.Pause(false);
 			app.SendAnalyticsEvent(new ExitGameAnalytic("slots"));
-			foreach (string method in new[] { "notifyResume", "notifyPurchase", "notifyRegister", "notifyEvent", "notifyError", "reportAnalyticEvent Game/Play/End" })
+			string[] once = { "reportAnalyticEvent Application/Pause/Pause", "reportAnalyticEvent Game/Play/End" };
+			foreach (string method in new[] { "notifyResume", "notifyPurchase", "notifyRegister", "notifyEvent", "notifyError" }.Concat(once))
 			{
 				WaitFor(() => TestApp.Server.Received.ToArray().Any(l => l.StartsWith(method)));
 			}
 			Assert.Contains(TestApp.Server.Received.ToArray(), l => l.StartsWith("notifyError") && l.Contains("Something broke"));
+			app.SendAnalyticsEvent(new AutoSpinGameAnalytic("slots", 1));
+			WaitFor(() => TestApp.Server.Received.Contains("reportAnalyticEvent Game/AutoSpin/Start"));
+			Assert.All(once, line => Assert.Single(TestApp.Server.Received, line));
 		}
 
 		[Fact]

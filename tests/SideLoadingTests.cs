@@ -138,13 +138,13 @@ namespace Raltero.Tests
 			var reels1 = new DependencyKey("reels", new Version(1, 0));
 			cache.Add(reels1, download("reels", "v1"));
 			cache.Add(new DependencyKey("sounds", new Version(2, 0)), download("sounds", "s2"));
-			Assert.True(cache.Contains(new DependencyKey("reels", new Version(1, 0))));
+			Assert.True(cache.Contains(new DependencyKey("REELS", new Version(1, 0))));
 			Assert.Equal("v1", File.ReadAllText(cache[reels1].FullName));
 
 			var reels2 = new DependencyKey("reels", new Version(1, 1));
 			cache.Add(reels2, download("reels", "v2"));
 			Assert.False(cache.Contains(reels1));
-			Assert.Equal(reels2, cache.GetContentByName("reels"));
+			Assert.Equal(reels2, cache.GetContentByName("Reels"));
 			Assert.Equal(2, cache.GetContent(null).Count());
 
 			var reopened = new DependencyFileCache(cachePath);

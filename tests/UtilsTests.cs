@@ -140,7 +140,9 @@ namespace Raltero.Tests
 			JsonEncoder.SerializeToFile(JsonEncoder.JsonEncode(new Sample { Name = "x" }), path);
 			Assert.Equal("x", JsonEncoder.ParseFile(path)["name"]);
 			Assert.Equal("x", JsonEncoder.Deserialize<Sample>(JsonEncoder.ParseFile(path)).Name);
-			Assert.Contains("    \"n\": 5", JsonEncoder.FormatJson(back));
+			string formatted = JsonEncoder.FormatJson(back);
+			Assert.Contains("    \"n\": 5", formatted);
+			Assert.Equal(text, JsonEncoder.Serialize(JsonEncoder.Deserialize(formatted)));
 		}
 
 		public class Sample : IJsonSerialization

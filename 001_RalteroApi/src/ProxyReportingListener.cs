@@ -20,8 +20,6 @@ namespace Raltero.Api
             Validation.CheckNotNull(analyticEventService, "analyticEventService");
 
             this.analyticEventService = analyticEventService;
-            // The AllEvents handler and the Game class handler both end in ReportAnalytic, so a
-            // Game event can be reported twice when analytics sending is enabled.
             analyticEventService.AllEvents += ReportAllAnalytics;
             analyticEventService.RegisterForClassEvents(
                 AnalyticEventClass.Application,
@@ -40,7 +38,7 @@ namespace Raltero.Api
                 AnnouncementEventListener);
             analyticEventService.RegisterForClassEvents(
                 AnalyticEventClass.Game,
-                ReportAnalytic);
+                ReportClassAnalytic);
         }
 
         /// <summary>
@@ -67,7 +65,7 @@ namespace Raltero.Api
                 AnnouncementEventListener);
             analyticEventService.UnregisterForClassEvents(
                 AnalyticEventClass.Game,
-                ReportAnalytic);
+                ReportClassAnalytic);
         }
 
         /// <summary>
@@ -105,7 +103,7 @@ namespace Raltero.Api
             }
             else
             {
-                ReportAnalytic(analyticEvent);
+                ReportClassAnalytic(analyticEvent);
             }
         }
 
@@ -205,6 +203,18 @@ namespace Raltero.Api
         {
             IRalteroConfiguration platformConfig = RalteroApplication.Instance.GetService<IRalteroConfiguration>();
             if (platformConfig != null && platformConfig.IsSendAnalyticsEnabled)
+            {
+                ReportAnalytic(analyticEvent);
+            }
+        }
+
+        /// <summary>
+        /// Reports what ReportAllAnalytics leaves out, so that each event is reported once.
+        /// </summary>
+        private void ReportClassAnalytic(IAnalyticEvent analyticEvent)
+        {
+            IRalteroConfiguration platformConfig = RalteroApplication.Instance.GetService<IRalteroConfiguration>();
+            if (platformConfig == null || !platformConfig.IsSendAnalyticsEnabled)
             {
                 ReportAnalytic(analyticEvent);
             }

@@ -17,8 +17,7 @@ namespace Raltero.Api
             int? targetFrameRate)
         {
             QualityLevel = Validation.CheckNotNegative(qualityLevel, "qualityLevel");
-            // Reads .Value on the nullable rank, so this overload throws when the rank is null.
-            QualityRank = Validation.CheckNormalized(qualityLevelRank.Value, "qualityLevelRank");
+            QualityRank = Validation.CheckNormalized(qualityLevelRank, "qualityLevelRank");
             ShaderLevel = Validation.CheckNotNegative(shaderLevel, "shaderLevel");
             QualityLevelName = qualityLevelName;
             AntiAliasing = antiAliasing;

@@ -503,13 +503,11 @@ namespace Raltero.Api
 		{
 			try
 			{
-				// Both the confirm and cancel receivers are broadcast to whatever button was
-				// pressed.
-				if (receiverOnConfirm)
+				if (receiverOnConfirm && dialogueResult == DialogueResult.Ok)
 				{
 					receiverOnConfirm.BroadcastMessage(receiverOnConfirmTriggerFunctionName);
 				}
-				if (receiverOnCancel)
+				if (receiverOnCancel && dialogueResult == DialogueResult.Cancel)
 				{
 					receiverOnCancel.BroadcastMessage(receiverOnCancelTriggerFunctionName);
 				}

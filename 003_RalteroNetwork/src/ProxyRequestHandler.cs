@@ -22,15 +22,15 @@ namespace Raltero.Network
         {
         }
 
-        /// <summary>
-        /// Method must be a non-empty string. A null userSession makes GetProxyRequest use the
-        /// session-less overload.
-        /// </summary>
         public ProxyRequestHandler(IUserSession userSession, string method, AsyncResultHandler clientHandler)
             : this(userSession, method, clientHandler == null ? null : (AsyncResultHandlerEx)((result, userData) => clientHandler(result)))
         {
         }
 
+        /// <summary>
+        /// Method must be a non-empty string. A null userSession makes GetProxyRequest use the
+        /// session-less overload.
+        /// </summary>
         public ProxyRequestHandler(IUserSession userSession, string method, AsyncResultHandlerEx clientHandler = null)
         {
             Validation.CheckString(method, "method");

@@ -206,9 +206,12 @@ namespace Raltero.Network
 		/// <returns>A hash code for this instance that is suitable for use in hashing algorithms and data structures such as a hash table.</returns>
 		public override int GetHashCode ()
 		{
-			// Uses reference hashing, so two offer sets that compare equal by product id can have
-			// different hash codes.
-			return base.GetHashCode ();
+			int hash = 0;
+			foreach (var offer in bundles)
+			{
+				hash ^= EqualityComparer<string>.Default.GetHashCode(offer.ProductId);
+			}
+			return hash;
 		}
 
 		/// <summary>

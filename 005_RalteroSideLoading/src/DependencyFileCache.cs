@@ -280,7 +280,7 @@ namespace Raltero.SideLoading
         {
             // Search for the key.
             // There should be only 1 entry in the pair for any given name value.
-            Func<DependencyKey, bool> predicate = lambdaKey => lambdaKey.Name == key.Name;
+            Func<DependencyKey, bool> predicate = lambdaKey => string.Compare(lambdaKey.Name, key.Name, StringComparison.InvariantCultureIgnoreCase) == 0;
             // Matches by name only, ignoring version, to find whichever version of that name is
             // currently held.
             var result = Cache.ReturnMatchedKeyOrNull(predicate);

@@ -55,10 +55,7 @@ namespace Raltero.SideLoading
 
         public override int GetHashCode()
         {
-            // Hashing the formatted ToString includes the name as is, so keys equal only by
-            // case-insensitive name can hash differently and may not be found in hashed
-            // collections.
-            return ToString().GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(ToString());
         }
 
         public override string ToString()

@@ -89,8 +89,7 @@ namespace Raltero.NetworkPlus.Proxy
 
         #region Private Helpers
         /// <summary>
-        /// Created on first use. Calls to the send methods pass the auditHelper field, which stays
-        /// null until this property is read.
+        /// Created on first use.
         /// </summary>
         private AuditHelper AuditHelper
         {

@@ -353,9 +353,7 @@ namespace Raltero.Utils.Json
 			}
 			else
 			{
-				// Scalars are written with ToString, with no quoting or escaping, so strings here
-				// are not emitted as valid JSON.
-				sb.AppendFormat("{0}{1}{2}", indent, GetKeyName(kvp.Key), kvp.Value);
+				sb.AppendFormat("{0}{1}{2}", indent, GetKeyName(kvp.Key), Serialize(kvp.Value));
 			}
 		}
 

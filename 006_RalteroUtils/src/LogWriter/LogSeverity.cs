@@ -106,13 +106,9 @@ namespace Raltero.Utils.LogWriter
             return name;
         }
 		
-		/// <summary>
-		/// The hash is by reference while Equals is by level, so two equal instances built
-		/// separately can hash differently in dictionaries.
-		/// </summary>
 		public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return level;
         }
 
         public override bool Equals(object obj)
