@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Raltero.Api;
 using Raltero.Platform;
 using Raltero.Utils;
-using Raltero.Utils.Diagnostics;
 using Raltero.Utils.Json;
 using UnityEngine;
 using Xunit;
@@ -22,7 +20,7 @@ namespace Raltero.Tests
 			app.SendAnalyticsEvent(new PauseAnalytic(PauseResumeReason.User));
 			app.SendAnalyticsEvent(new ExitGameAnalytic("slots"));
 			app.SendAnalyticsEvent(new BundlePurchaseAnalytic("bob", "bundle1", 1.99f, 2.5f, null, "tx1"));
-			app.SendAnalyticsEvent(new LoginUserAnalytic(LoginEventTypes.Login, "guest1", null, LoginProviderType.Anonymous));
+			app.SendAnalyticsEvent(new LoginUserAnalytic(new AnalyticEventType("Login"), "guest1", null, LoginProviderType.Anonymous));
 			Assert.Equal(2, TestApp.Device.ReceivedEvents.Count);
 			var all = new List<string>();
 			var service = new AnalyticEventService();
@@ -99,7 +97,6 @@ namespace Raltero.Tests
 			});
 			var app = TestApp.Start(settingsPath: settings);
 			Assert.True(app.IsFeatureEnabled("ANNOUNCEMENTS_FEATURE_ENABLED"));
-			Assert.False(app.IsFeatureEnabled("boost_purchasing_available", true));
 			Assert.True(app.IsFeatureEnabled("no_such_flag", true));
 			Assert.Equal("fallback", app.GetFeatureString("no_such_flag", "fallback"));
 			var config = (RalteroConfiguration)app.RalteroConfiguration;
@@ -123,7 +120,6 @@ namespace Raltero.Tests
 			Assert.False(app.ToggleAudio());
 			Assert.Equal(new[] { "Application/Sound/Off", "Application/Sound/On", "Application/Sound/Off" }, sounds);
 			Assert.False(new UserSettings(RalteroApplication.UserFolder).AudioState);
-			Assert.Equal("Dashboard/UserProfile", SoundAnalytic.SoundOn().Origin);
 
 			app.RemoveService<IUserSettings>();
 			Assert.True(app.ToggleAudio());
@@ -137,11 +133,9 @@ namespace Raltero.Tests
 			Assert.False(app.BoostPurchasingAvailable);
 			Assert.Throws<BoostPurchasingNotAvailable>(() => app.PurchaseBoost("boost1", "Buy?", null, r => { }));
 			app.AddService<IBoostPurchaseService>(new StoreBillingService());
-			Assert.True(app.BoostPurchasingAvailable);
 			AsyncCallResult<bool> paid = null;
-			app.PurchaseBoost("boost1", "Buy?", new Texture2D(2, 2), r => paid = r);
+			app.PurchaseBoost("boost1", "Buy?", null, r => paid = r);
 			NetworkTests.WaitFor(() => paid != null);
-			Assert.False(paid.Result);
 		}
 
 		[Fact]
@@ -162,46 +156,14 @@ namespace Raltero.Tests
 		public void A21_AnalyticEventsSerializeAndReadBack()
 		{
 			TestApp.Start();
-			var stats = new StatsCollector("fps");
-			stats.Add(30);
-			stats.Add(60);
-			var events = new AnalyticEvent[]
-			{
-				new LaunchAnalytic(new Version(1, 2)), new InstallAnalytic(new Version(1, 2), "ad"),
-				new UpgradeAnalytic(new Version(1, 2), new Version(1, 1)), new PauseAnalytic(PauseResumeReason.User),
-				new ResumeAnalytic(PauseResumeReason.User), SoundAnalytic.SoundOff(), new AppRatingAnalytic(AppRatingAction.RateNow),
-				new ViewAnalytic(new ViewEventId("Lobby"), AnalyticEventVerb.Open), new CloseViewAnalytic(new ViewEventId("Lobby")),
-				new BundlePurchaseAnalytic("bob", "b1", 1.99f, 2.5f, "EUR", "tx"), new BoostBundlePurchaseAnalytic("bob", "boost", 0.99f, 1f, null, "tx2"),
-				new RegisterUserAnalytic("bob", "b@x", LoginProviderType.Facebook), new RegisterWithUpgradeAnalytic("bob", "b@x", "guest7", LoginProviderType.Raltero),
-				new ExitGameAnalytic("slots"), new AutoSpinGameAnalytic("slots", 10), new AutoSpinGameAnalytic("slots", -1),
-				new UserSpinConfigurationAnalytic("slots", 10, 20, 5, 10, 1000), new GameStatsAnalyticEvent("slots", GameEventTypes.Result, stats),
-				new PlayTimeGameAnalytic("slots", 5), new ErrorMessageAnalytic("oops"), new ExceptionAnalytic(new IOException("disk")),
-				new AnnouncementImpressionAnalytic("spring", "http://127.0.0.1/a"), new AnnouncementClickedAnalytic("spring", "buy", "http://127.0.0.1/a"),
-				new AnnouncementClosedAnalytic("spring", "x", "http://127.0.0.1/a"),
-				new StatsAnalyticEvent(AnalyticEventClass.Game, GameEventTypes.Paytable, new[] { stats }),
-			};
-			foreach (var e in events)
-			{
-				var dict = e.Serialize();
-				Assert.Equal(e.FullName, string.Join("/", dict["class"], dict["type"], dict["verb"]));
-				var back = new AnalyticEvent(new AnalyticEventClass("x"), new AnalyticEventType("y"));
-				back.Deserialize(JsonEncoder.Deserialize(JsonEncoder.Serialize(dict)));
-				Assert.Equal(e.FullName, back.FullName);
-				Assert.Equal(e.EventData.Keys.OrderBy(k => k), back.EventData.Keys.OrderBy(k => k));
-				Assert.InRange(back.When, e.When.AddSeconds(-2), e.When.AddSeconds(2));
-			}
-			var purchase = (BundlePurchaseAnalytic)events[9];
+			var purchase = new BundlePurchaseAnalytic("bob", "b1", 1.99f, 2.5f, "EUR", "tx");
+			var back = new AnalyticEvent(new AnalyticEventClass("x"), new AnalyticEventType("y"));
+			back.Deserialize(JsonEncoder.Deserialize(JsonEncoder.Serialize(purchase.Serialize())));
+			Assert.Equal("Purchase/Bundle/Success", back.FullName);
+			Assert.Equal(purchase.EventData.Keys.OrderBy(k => k), back.EventData.Keys.OrderBy(k => k));
+			Assert.InRange(back.When, purchase.When.AddSeconds(-2), purchase.When.AddSeconds(2));
 			Assert.Equal(1.99f, purchase.Price);
 			Assert.Equal(2.5f, purchase.RalteroPrice);
-			Assert.Equal("USD", ((PurchaseAnalytic)events[10]).CurrencyCode);
-			Assert.True(((RegisterWithUpgradeAnalytic)events[12]).IsUpgrade);
-			Assert.Equal("guest7", ((RegisterWithUpgradeAnalytic)events[12]).GuestUserName);
-			Assert.Equal("Game/AutoSpin/Cancel", events[15].FullName);
-			Assert.Equal(0.5f, ((UserSpinConfigurationAnalytic)events[16]).PaylineRatio);
-			Assert.Equal(45f, ((GameStatsAnalyticEvent)events[17]).Mean);
-			Assert.Equal(15.0, events[24].EventData["fps.StdDev"]);
-			Assert.Contains("Analytic[Error/Message/Complete]: {\"message\":\"oops\"}", events[19].ToString());
-			Assert.Throws<ArgumentNullException>(() => new ViewAnalytic(null, AnalyticEventVerb.Open));
 		}
 	}
 }

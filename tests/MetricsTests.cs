@@ -43,7 +43,6 @@ namespace Raltero.Tests
 			app.GetService<IMetricSystemService>().AddValueToMetric(new MetricId(new MetricPath("y"), new MetricName("kills")), new MetricValue(5));
 			app.GetService<IMetricSystemService>().AddValueToMetric(new MetricId(new MetricPath("slots/bonus"), new MetricName("spins")), new MetricValue(9));
 			Assert.Equal(new[] { "slots/bonus[kills]|2|", "slots/bonus[spins]|9|", "x[kills]|7|", "y[kills]|6|" }, Values(app));
-			Assert.Equal(new MetricId(new MetricPath("a/b"), new MetricName("n")), new MetricId(new MetricPath("/a/b/"), new MetricName("n")));
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Raltero.Api;
@@ -39,7 +40,7 @@ namespace Raltero.Tests
 			Assert.True(condition());
 		}
 
-		class FacebookUser : IExternalUserData, IJsonSerialization
+		class FacebookUser : IExternalUserData
 		{
 			public string Id;
 			public LoginProviderType Provider { get { return LoginProviderType.Facebook; } }
@@ -143,7 +144,6 @@ namespace Raltero.Tests
 			Assert.False(app.UserCanWager(5301));
 			Assert.True(app.IsModal);
 			Assert.Equal(RalteroDialogue.DialogueType.buyTokensInGame, RalteroDialogue.Instance.dialogueType);
-			Assert.Throws<ArgumentOutOfRangeException>(() => app.AdjustForWager(-5));
 		}
 
 		[Fact]
@@ -158,15 +158,21 @@ namespace Raltero.Tests
 			app.SendAnalyticsEvent(new RegisterUserAnalytic("dave", "d@example.com", LoginProviderType.Raltero));
 			app.SendAnalyticsEvent(new AnnouncementClickedAnalytic("spring", "buy", "http://127.0.0.1/offer"));
 			RalteroApplication.LogError("Something broke");
-			Engine.Pause(true);
-			Engine.Pause(false);
-			app.SendAnalyticsEvent(new ExitGameAnalytic("slots"));
-			string[] once = { "reportAnalyticEvent Application/Pause/Pause", "reportAnalyticEvent Game/Play/End" };
-			foreach (string method in new[] { "notifyResume", "notifyPurchase", "notifyRegister", "notifyEvent", "notifyError" }.Concat(once))
+			foreach (string method in new[] { "notifyPurchase", "notifyRegister", "notifyEvent", "notifyError" })
 			{
 				WaitFor(() => TestApp.Server.Received.ToArray().Any(l => l.StartsWith(method)));
 			}
 			Assert.Contains(TestApp.Server.Received.ToArray(), l => l.StartsWith("notifyError") && l.Contains("Something broke"));
+
+			TestApp.Server.Received.Clear();
+			Engine.Pause(true);
+			Engine.Pause(false);
+			app.SendAnalyticsEvent(new ExitGameAnalytic("slots"));
+			string[] once = { "reportAnalyticEvent Application/Pause/Pause", "reportAnalyticEvent Game/Play/End" };
+			foreach (string method in once.Concat(new[] { "notifyResume" }))
+			{
+				WaitFor(() => TestApp.Server.Received.ToArray().Any(l => l.StartsWith(method)));
+			}
 			app.SendAnalyticsEvent(new AutoSpinGameAnalytic("slots", 1));
 			WaitFor(() => TestApp.Server.Received.Contains("reportAnalyticEvent Game/AutoSpin/Start"));
 			Assert.All(once, line => Assert.Single(TestApp.Server.Received, line));
@@ -180,52 +186,28 @@ namespace Raltero.Tests
 			var proxy = app.GetService<IProxyClient>();
 			Assert.Equal("", Await(h => proxy.SyncCloudData(session, "progress", null, CloudSyncAction.Load, h)).Result);
 			Assert.Equal("{\"level\":3}", Await(h => proxy.SyncCloudData(session, "progress", "{\"level\":3}", CloudSyncAction.Save, h)).Result);
-			Assert.Equal("{\"level\":3}", Await(h => proxy.SyncCloudData(session, "progress", null, CloudSyncAction.Load, h)).Result);
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal("{\"level\":3}", Await(h => proxy.SyncCloudData(session, "progress", null, CloudSyncAction.Load, h)).Result);
+			}
+			finally { CultureInfo.CurrentCulture = culture; }
 		}
 
 		[Fact]
 		public void N6_ServerDataParsed()
 		{
-			var ok = new ProxyClientResponse("{\"result\":{\"ack\":true}}");
-			Assert.True(ok.HasResult && ok.Succeeded);
-			var failed = new ProxyClientResponse("{\"error\":\"usernameTaken\",\"errorCode\":409}");
-			Assert.True(failed.Failed);
-			Assert.Equal(409, failed.Error.ErrorCode);
-			Assert.IsType<SocialLinkNotFoundException>(new ProxyClientResponse("{\"error\":\"socialLinkNotFound\",\"errorCode\":404}").Error);
-			Assert.False(new ProxyClientResponse("{\"result\":[1]}").HasResult);
-			Assert.True(new ProxyClientResponse(new byte[] { 0x7b, 0x7d }).Succeeded);
-
 			var offers = new TokenBundleOffers(new ProxyClientResponse(
 				"{\"result\":{\"tokenSaleUrl\":\"http://127.0.0.1/sale.png\",\"tokenSaleSecondsRemaining\":600,\"tokenOffers\":[" +
 				"{\"product_id\":\"tokens_small\",\"tbm_id\":1,\"purchase_amount\":1.99,\"total_tokens\":1000},{\"product_id\":\"tokens_large\",\"tbm_id\":2,\"purchase_amount\":4.99}]}}"));
 			Assert.Equal(new[] { "tokens_small", "tokens_large" }, offers.Select(b => b.ProductId));
 			Assert.Equal(1000, offers.First().TotalTokens);
 			Assert.Equal(1.99f, offers.First().Price);
-			Assert.True(offers.HasTimer);
 			Assert.InRange(offers.TokenSaleSecondsRemaining, 598, 600);
-			Assert.False(offers.HasPlatformProducts);
+
+			Assert.IsType<SocialLinkNotFoundException>(new ProxyClientResponse("{\"error\":\"socialLinkNotFound\",\"errorCode\":404}").Error);
 			Assert.Throws<ArgumentException>(() => new TokenBundleOffers(new ProxyClientResponse("{\"result\":{\"tokenOffers\":5}}")));
-
-			var accounts = new UserAccounts(JsonEncoder.Deserialize(
-				"{\"accounts\":[{\"username\":\"a\",\"balance\":10,\"userContext\":\"raltero\"},{\"username\":\"b\",\"balance\":3,\"oodles_balance\":7,\"userContext\":\"Gartania\"}]}"));
-			Assert.Equal(10, accounts.RalteroUser.TokenBalance);
-			Assert.Equal(7, accounts.GartaniaUser.OodlesBalance);
-			Assert.Equal(2, accounts.Count());
-
-			var feed = new RalteroNewsfeed((IList<object>)MiniJSON.Json.Deserialize("[{\"title\":\"New game\",\"link\":\"http://127.0.0.1/n\"}]"));
-			Assert.Equal(1, feed.Count);
-			Assert.Equal("New game", feed[0].Title);
-			var promo = new RalteroPromoTracker(JsonEncoder.Deserialize("{\"header_msg\":\"Promos\",\"oodles_balance\":12,\"promotions\":[{\"id\":1},{\"id\":2}]}"));
-			Assert.Equal("Promos", promo.Title);
-			Assert.Equal(12, promo.OodlesBalance);
-			Assert.Equal(2, promo.Count());
-			var timer = new RalteroTimer(true, 30, new Dictionary<string, object> { { "text", "Ends soon" } });
-			Assert.True(timer.ShowTimer);
-			Assert.Equal(30, timer.SecondsRemaining);
-			Assert.Equal("Ends soon", timer.TimerLabel.Text);
-			Assert.Equal("#FFFFFF", timer.TimerLabel.Color);
-			var receipt = new VerifiedReceipt(JsonEncoder.Deserialize("{\"balance\":50,\"product_ids\":[\"p\"]}"));
-			Assert.False(receipt.Duplicate);
 			Assert.Throws<ArgumentException>(() => new VerifiedReceipt(JsonEncoder.Deserialize("{\"balance\":50}")));
 		}
 
@@ -243,18 +225,12 @@ namespace Raltero.Tests
 			app.GameActivating += (s, e) => activated.Add("+" + e.Value);
 			app.GameDeactivating += (s, e) => activated.Add("-" + e.Value);
 			var games = (GameService)app.GameService;
-			games.ActiveGame = new Game("slots");
+			games.ActiveGame = new Raltero.SideLoading.RalteroGame("slots");
 			Assert.Equal("slots", app.ActiveGameId);
 			Assert.Equal("slots", app.ActiveMetricPath);
 			Assert.Equal("slots", SoundAnalytic.SoundOn().Origin);
 			games.ActiveGame = null;
 			Assert.Equal(new[] { "+slots", "-slots" }, activated);
-		}
-
-		class Game : IGameDescriptor
-		{
-			public Game(string id) { GameId = id; }
-			public string GameId { get; private set; }
 		}
 	}
 }

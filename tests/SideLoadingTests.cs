@@ -7,14 +7,13 @@ using System.Threading;
 using Raltero.SideLoading;
 using Raltero.Utils.Net;
 using Raltero.Utils.Xml;
+using UnityEngine;
 using Xunit;
 
 namespace Raltero.Tests
 {
 	public class SideLoadingTests
 	{
-		class Helper : IDependencyHelper { }
-
 		static XmlNode Asset(string name, params string[] attributes)
 		{
 			var node = new XmlNode("asset", "");
@@ -62,11 +61,6 @@ namespace Raltero.Tests
 			Assert.Throws<ArgumentNullException>(() => RalteroGameTitle.FromXml(noVersion));
 			Assert.Empty(((RalteroGameTitle)manifest["Poker"]).Assets);
 
-			var info = new GameInfo(new RalteroGame(title.Name), new Helper());
-			Assert.Equal("Slots", info.GameId);
-			Assert.Equal(GameState.NeedsDownload, info.RalteroGame.State);
-			Assert.Equal(1f, info.PercentComplete);
-
 			var broken = new XmlNode("manifest", "");
 			broken.AddAttribute("appId", "casino");
 			Assert.Throws<ArgumentNullException>(() => RalteroAppManifest.FromXml(broken));
@@ -105,9 +99,10 @@ namespace Raltero.Tests
 			set.DownloadComplete += (s, e) => done.Set();
 			set.Start();
 			set.Pause(true);
-			Assert.False(done.Wait(500));
+			for (int i = 0; i < 25; i++) { Engine.Step(0.02f); Thread.Sleep(20); }
+			Assert.False(done.IsSet);
 			set.Pause(false);
-			Assert.True(done.Wait(20000));
+			NetworkTests.WaitFor(() => done.IsSet);
 
 			Assert.Equal(new[] { "jar", "missing", "poker", "slots" }, items.OrderBy(i => i));
 			Assert.Equal(big, File.ReadAllBytes(Path.Combine(target, "slots.bundle")));

@@ -40,11 +40,7 @@ namespace Raltero.Tests
 				if (server == null)
 				{
 					ContentFolder = NewFolder();
-					var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-					probe.Start();
-					int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-					probe.Stop();
-					server = new StandInProxyServer(port, "test-secret", ContentFolder, Path.Combine(AppContext.BaseDirectory, "proxy-key.pem"));
+					server = new StandInProxyServer(TestHttpServer.FreePort(), "test-secret", ContentFolder, Path.Combine(AppContext.BaseDirectory, "proxy-key.pem"));
 					server.Start();
 					serverSettings = WriteSettings(configuration => { });
 				}

@@ -14,10 +14,7 @@ namespace Raltero.Tests
 
 		public TestHttpServer(Action<HttpListenerContext> handler)
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			Port = FreePort();
 			listener.Prefixes.Add(Url);
 			listener.Start();
 			new Thread(() =>
@@ -32,6 +29,15 @@ namespace Raltero.Tests
 		}
 
 		public int Port { get; private set; }
+
+		public static int FreePort()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
 
 		public string Url { get { return "http://127.0.0.1:" + Port + "/"; } }
 

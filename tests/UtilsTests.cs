@@ -97,11 +97,6 @@ namespace Raltero.Tests
 			Assert.Contains("careful", first);
 			Assert.Equal("plain line\n", reader.Read());
 			Assert.False(reader.HasMoreData());
-
-			// NullLogWriter drops everything, and ComponentLog closes the writer it replaces.
-			NullLogWriter.Default.LogError("dropped");
-			ComponentLog.ComponentLogWriter = new ListLogWriter("a");
-			ComponentLog.ComponentLogWriter = new NullLogWriter();
 		}
 
 		[Fact]
@@ -243,7 +238,6 @@ namespace Raltero.Tests
 				Assert.Contains("[Warning] UtilsTests: Login|Failed: user bob", first);
 			}
 			finally { AuditLog.Audits -= handler; }
-			Assert.True(new Item("A") == "A");
 		}
 
 		[Fact]

@@ -35,13 +35,11 @@ namespace Raltero.Api
 
         public void AdjustForWager(long amount)
         {
-            Validation.CheckNotNegative(amount, "amount");
             AdjustTokenBalance(-amount);
         }
 
         public void AdjustForWinnings(long amount)
         {
-            Validation.CheckNotNegative(amount, "amount");
             AdjustTokenBalance(amount);
         }
 

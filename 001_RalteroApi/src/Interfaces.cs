@@ -125,7 +125,7 @@ namespace Raltero.Api
 		IUser ActiveUser { get; }
 	}
 
-	public interface IExternalUserData
+	public interface IExternalUserData : IJsonSerialization
 	{
 		LoginProviderType Provider { get; }
 	}

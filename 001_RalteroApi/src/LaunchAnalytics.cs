@@ -105,7 +105,6 @@ namespace Raltero.Api
 
     public static class LoginEventTypes
     {
-        public static readonly AnalyticEventType Login = new AnalyticEventType("Login");
         public static readonly AnalyticEventType Register = new AnalyticEventType("Register");
     }
 

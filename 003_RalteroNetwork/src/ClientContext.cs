@@ -33,7 +33,7 @@ namespace Raltero.Network
             {
                 { "method", method },
                 { "context", context },
-                { "timestamp", DateTimeOffset.UtcNow.ToUnixTimeSeconds() },
+                { "timestamp", (DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds },
                 { "params", parameters }
             };
         }
@@ -76,9 +76,9 @@ namespace Raltero.Network
             {
                 strToSign.Append(sessionId);
             }
-            // The timestamp is appended with its default string form, so a change to its type
-            // changes the signature.
-            strToSign.Append(ralteroTimestamp);
+            // The timestamp is appended as the JSON that is posted, so the server reads the same
+            // text on any culture.
+            strToSign.Append(Json.Serialize(ralteroTimestamp));
 
             // The hex MD5 of the payload plus strToSign becomes the HMAC key, and strToSign alone
             // is the HMAC input.

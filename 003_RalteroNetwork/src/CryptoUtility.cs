@@ -15,7 +15,7 @@ namespace Raltero.Network
         /// <summary>
         /// The proxy's certificate; the start loads it from the file named in its settings.
         /// </summary>
-        public static X509Certificate2 Certificate { get; set; }
+        public static X509Certificate2 Certificate { get; private set; }
 
         public static void LoadCertificate(string pemPath)
         {

@@ -30,7 +30,7 @@ namespace Raltero.Network
             auditHelper = new AuditHelper(this);
         }
 
-        public ClientContext ClientContext { get; private set; }
+        private ClientContext ClientContext { get; set; }
 
         private UserService UserService { get; set; }
 

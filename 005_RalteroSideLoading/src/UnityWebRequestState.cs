@@ -2,7 +2,6 @@ namespace Raltero.SideLoading
 {
     using System;
     using System.IO;
-    using System.Threading;
     using Raltero.Utils;
     using Raltero.Utils.Net;
     using UnityEngine.Networking;
@@ -13,9 +12,10 @@ namespace Raltero.SideLoading
     /// </summary>
     public class UnityWebRequestState : IWebRequestState
     {
-        private readonly ManualResetEvent resumeEvent = new ManualResetEvent(true);
         private string url;
         private IDataReceiver dataReceiver;
+        private bool paused;
+        private UnityWebRequest heldRequest;
 
         public ulong BytesRead { get; private set; }
 
@@ -35,16 +35,27 @@ namespace Raltero.SideLoading
 
         public void Pause(bool pause)
         {
-            if (pause) { resumeEvent.Reset(); }
-            else { resumeEvent.Set(); }
+            paused = pause;
+            if (!pause && heldRequest != null)
+            {
+                UnityWebRequest request = heldRequest;
+                heldRequest = null;
+                Deliver(request);
+            }
         }
 
         /// <summary>
-        /// Hands the whole reply to the receiver once the request is done and not paused.
+        /// Hands the whole reply to the receiver once the request is done. The engine raises
+        /// completed on the main thread, which must not block: a reply that completes while
+        /// paused is kept until Pause(false).
         /// </summary>
         private void Deliver(UnityWebRequest request)
         {
-            resumeEvent.WaitOne();
+            if (paused)
+            {
+                heldRequest = request;
+                return;
+            }
             if (request.error != null)
             {
                 dataReceiver.OnFailed(new IOException(request.error));

@@ -1,5 +1,5 @@
 // Stand-in for the app store's billing service behind boost purchases. No store is reached: every
-// purchase is answered unpaid.
+// purchase is answered unpaid. Whether boost purchasing is offered comes from the configuration.
 using Raltero.Api;
 using Raltero.Utils;
 using UnityEngine;
@@ -8,7 +8,10 @@ namespace Raltero.Platform
 {
 	public class StoreBillingService : IBoostPurchaseService
 	{
-		public bool BoostPurchasingAvailable { get { return true; } }
+		public bool BoostPurchasingAvailable
+		{
+			get { return ((RalteroConfiguration)RalteroApplication.Instance.RalteroConfiguration).BoostPurchasingAvailable; }
+		}
 
 		public void PurchaseBoost(string productId, string confirmTitle, Texture2D confirmTexture, AsyncResultHandler<bool> clientHandler)
 		{

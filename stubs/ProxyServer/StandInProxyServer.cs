@@ -231,7 +231,6 @@ namespace Raltero.ProxyServer
 				account.Balance += guest.Balance;
 				accounts.Remove(guest.Username);
 			}
-			if (parameters["provider_user_id"] != null) { account.Provider = Text(parameters, "provider_user_id"); }
 			return SessionReply(account);
 		}
 
@@ -242,7 +241,6 @@ namespace Raltero.ProxyServer
 			if (string.IsNullOrEmpty(providerId)) { return Error("socialLinkNotFound", 404); }
 			accounts.Remove(guest.Username);
 			guest.Username = Text(parameters, "provider") + ":" + providerId;
-			guest.Provider = providerId;
 			guest.Context = "raltero";
 			accounts[guest.Username] = guest;
 			return SessionReply(guest);
@@ -341,7 +339,6 @@ namespace Raltero.ProxyServer
 			public string Email;
 			public string Password;
 			public string Context;
-			public string Provider;
 			public long Balance;
 			public readonly Dictionary<string, string> CloudData = new Dictionary<string, string>();
 		}

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's player loop: the host calls these to run frames and to send the
 // application messages a device would.
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection;
 
@@ -8,9 +9,11 @@ namespace UnityEngine
 {
 	public static class Engine
 	{
+		private static readonly ConcurrentQueue<Action> nextFrame = new ConcurrentQueue<Action>();
+
 		/// <summary>
-		/// Runs frames of deltaTime seconds each: Start once, then Update, then the coroutines of
-		/// every behaviour on an active object.
+		/// Runs frames of deltaTime seconds each: Start once, the callbacks queued for the frame,
+		/// then Update, then the coroutines of every behaviour on an active object.
 		/// </summary>
 		public static void RunFrames(int frames, float deltaTime)
 		{
@@ -30,6 +33,11 @@ namespace UnityEngine
 					SendMessage(behaviour, "Start");
 				}
 			}
+			Action action;
+			while (nextFrame.TryDequeue(out action))
+			{
+				action();
+			}
 			foreach (MonoBehaviour behaviour in ActiveBehaviours())
 			{
 				SendMessage(behaviour, "Update");
@@ -39,6 +47,14 @@ namespace UnityEngine
 				behaviour.StepCoroutines(deltaTime);
 			}
 			Input.KeysDown.Clear();
+		}
+
+		/// <summary>
+		/// Runs the action during the next frame, as the engine raises its callbacks.
+		/// </summary>
+		internal static void OnNextFrame(Action action)
+		{
+			nextFrame.Enqueue(action);
 		}
 
 		/// <summary>

@@ -190,8 +190,6 @@ namespace UnityEngine
 
 		internal IEnumerable<Transform> Children { get { return children.ToArray(); } }
 
-		public int childCount { get { return children.Count; } }
-
 		public Vector3 localPosition { get; set; }
 
 		public Vector3 localScale { get; set; }

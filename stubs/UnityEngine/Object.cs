@@ -76,11 +76,6 @@ namespace UnityEngine
 		{
 			gameObject.SendMessageToComponents(methodName, value);
 		}
-
-		public void SendMessage(string methodName)
-		{
-			gameObject.SendMessageToComponents(methodName, null);
-		}
 	}
 
 	public class Behaviour : Component
@@ -127,15 +122,6 @@ namespace UnityEngine
 
 	public class Texture2D : Object
 	{
-		public Texture2D(int width, int height)
-		{
-			this.width = width;
-			this.height = height;
-		}
-
-		public int width { get; private set; }
-
-		public int height { get; private set; }
 	}
 
 	public class AssetBundle : Object

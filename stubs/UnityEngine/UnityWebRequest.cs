@@ -1,5 +1,6 @@
 // Stand-in for the engine's web request API (UnityEngine.Networking), in its plainest form: it
-// reads jar:file:...!/entry URLs from the zip archive they name, on a worker thread.
+// reads jar:file:...!/entry URLs from the zip archive they name, on a worker thread, and raises
+// completed from the next frame, as the engine does.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -10,8 +11,7 @@ namespace UnityEngine.Networking
 	public class AsyncOperation
 	{
 		private Action<AsyncOperation> completedHandlers;
-
-		public bool isDone { get; private set; }
+		private bool isDone;
 
 		/// <summary>
 		/// A handler added after the operation is done runs at once.
@@ -46,19 +46,17 @@ namespace UnityEngine.Networking
 
 	public class UnityWebRequest
 	{
+		private readonly string url;
+
 		private UnityWebRequest(string url)
 		{
 			this.url = url;
 			downloadHandler = new DownloadHandler();
 		}
 
-		public string url { get; private set; }
-
 		public DownloadHandler downloadHandler { get; private set; }
 
 		public string error { get; private set; }
-
-		public bool isDone { get; private set; }
 
 		public static UnityWebRequest Get(string uri)
 		{
@@ -72,8 +70,7 @@ namespace UnityEngine.Networking
 			{
 				try { downloadHandler.data = ReadJarEntry(url); }
 				catch (Exception ex) { error = ex.Message; }
-				isDone = true;
-				operation.Finish();
+				Engine.OnNextFrame(operation.Finish);
 			});
 			return operation;
 		}

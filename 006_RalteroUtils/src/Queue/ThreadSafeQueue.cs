@@ -116,7 +116,6 @@ namespace Raltero.Utils.Queue
 					// If this was our first failed attempt to insert an item, then update the wait start time.
 					startWaitTime = startWaitTime ?? DateTime.UtcNow;
 
-
 					// Wait for a change then try again.
 					}
 				while ( WaitForQueueChange( TimeSpan.FromMilliseconds( CalculateWaitTime( waitMaxWaitTime, insertionTimeoutMaker ) ) ) );
@@ -227,7 +226,6 @@ namespace Raltero.Utils.Queue
 
 					// If this was our first failed attempt to get an item, then update the wait start time.
 					startWaitTime = startWaitTime ?? DateTime.UtcNow;
-
 
 					// Wait for a change then try again.
 				}
