@@ -1,10 +1,9 @@
 // Stand-in for the engine's web request API (UnityEngine.Networking), in its plainest form: it
-// reads jar:file:...!/entry URLs from the zip archive they name, on a worker thread, and raises
-// completed from the next frame, as the engine does.
+// reads jar:file:...!/entry URLs from the zip archive they name when the request is sent, and
+// raises completed from the next frame, as the engine does.
 using System;
 using System.IO;
 using System.IO.Compression;
-using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
@@ -66,12 +65,9 @@ namespace UnityEngine.Networking
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
 			var operation = new UnityWebRequestAsyncOperation();
-			Task.Run(() =>
-			{
-				try { downloadHandler.data = ReadJarEntry(url); }
-				catch (Exception ex) { error = ex.Message; }
-				Engine.OnNextFrame(operation.Finish);
-			});
+			try { downloadHandler.data = ReadJarEntry(url); }
+			catch (Exception ex) { error = ex.Message; }
+			Engine.OnNextFrame(operation.Finish);
 			return operation;
 		}
 
