@@ -85,6 +85,15 @@ namespace Raltero.Tests
 			RalteroDialogue.Instance.cancel(null);
 			Assert.False(app.IsModal);
 			Assert.Equal(new[] { "cancel" }, Receiver.Calls);
+
+			BuildDialogueScene();
+			object staleData = null;
+			RalteroDialogue.ShowCustom("Custom", "m", "OK", "Cancel", "Dialogs/ConfirmationDialog", "custom data", (r, d) => staleData = d);
+			RalteroDialogue.ShowConfirmation("Sure?", "Replaced", r => results.Add(r.Result));
+			RalteroDialogue.Instance.confirm(null);
+			Assert.Null(staleData);
+			Assert.Equal(RalteroDialogue.DialogueResult.Ok, results.Last());
+			Assert.False(app.IsModal);
 		}
 
 		[Fact]
@@ -136,6 +145,7 @@ namespace Raltero.Tests
 			AsyncCallResult<bool> paid = null;
 			app.PurchaseBoost("boost1", "Buy?", null, r => paid = r);
 			NetworkTests.WaitFor(() => paid != null);
+			Assert.Equal(5f, new Boost(new Dictionary<string, object> { { "purchase_amount", 5L } }).Price);
 		}
 
 		[Fact]

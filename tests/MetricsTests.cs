@@ -43,6 +43,16 @@ namespace Raltero.Tests
 			app.GetService<IMetricSystemService>().AddValueToMetric(new MetricId(new MetricPath("y"), new MetricName("kills")), new MetricValue(5));
 			app.GetService<IMetricSystemService>().AddValueToMetric(new MetricId(new MetricPath("slots/bonus"), new MetricName("spins")), new MetricValue(9));
 			Assert.Equal(new[] { "slots/bonus[kills]|2|", "slots/bonus[spins]|9|", "x[kills]|7|", "y[kills]|6|" }, Values(app));
+
+			var root = MetricSystemData.CreateRootNode();
+			var id = new MetricId(new MetricPath("x"), new MetricName("kills"));
+			root.UpdateProperty(id, new AccumulativeGameEventProperty(3));
+			IList<IMetricSystemDataProperty> all = new List<IMetricSystemDataProperty>();
+			root.GetAllChildrenProperties(ref all);
+			MetricSystemDataArgs seen = null;
+			all[0].PropertyDataChanged += (s, e) => seen = e;
+			Assert.Same(id, seen.Id);
+			Assert.Equal(3UL, seen.Data.Current);
 		}
 
 		[Fact]
@@ -67,6 +77,11 @@ namespace Raltero.Tests
 
 			app = TestApp.Start(dataFolder: folder);
 			Assert.Equal(new[] { "x[kills]|5|", "z[kills]|1|" }, Values(app));
+
+			app = TestApp.Start(dataFolder: folder, settingsPath: TestApp.WriteSettings(c => { }, debug: false));
+			app.GetService<IGameEventService>().HandleGameEvent(new Kill("z", 2));
+			app.RemoveService<IMetricSystemService>();
+			Assert.Contains("z[kills]|3|", File.ReadAllText(save));
 
 			File.WriteAllText(save, "x[kills]|99|\n");
 			app = TestApp.Start(dataFolder: folder);

@@ -57,7 +57,7 @@ namespace Raltero.Tests
 			Assert.Throws<QueueClosedException>(() => plus.RestGetRequest("/games", session, r => { }));
 		}
 
-		class Policy : IOperationQueuePolicy
+		class Policy : IOperationQueuePolicy, IQueueRetryPolicy
 		{
 			public int MaxItems { get { return 10; } }
 			public bool IsSerial { get { return false; } }
@@ -65,13 +65,19 @@ namespace Raltero.Tests
 			public ThreadPriority Priority { get { return ThreadPriority.Normal; } }
 			public RetryWaitSemantics RetryWait { get { return RetryWaitSemantics.Disabled; } }
 			public IQueueRetryPolicy GetRetryPolicy(IQueueOperation operation) { return null; }
+			public bool Rejected;
+			public bool CanAccept(AsyncCallResult result, out TimeSpan? wait) { Rejected = true; wait = TimeSpan.FromMilliseconds(100); return false; }
 		}
 
 		[Fact]
 		public void N7_PlainRequestsOnANetworkQueue()
 		{
+			var gate = new ManualResetEvent(false);
+			bool arrived = false;
 			using (var server = new TestHttpServer(c =>
 			{
+				if (c.Request.Url.AbsolutePath == "/slow") { Thread.Sleep(1500); return; }
+				if (c.Request.Url.AbsolutePath == "/gated") { arrived = true; gate.WaitOne(10000); }
 				string body = new StreamReader(c.Request.InputStream).ReadToEnd();
 				byte[] reply = System.Text.Encoding.UTF8.GetBytes(c.Request.HttpMethod + " " + c.Request.Url.AbsolutePath + " " + c.Request.ContentType + " " + body);
 				c.Response.OutputStream.Write(reply, 0, reply.Length);
@@ -94,6 +100,18 @@ namespace Raltero.Tests
 				Assert.True(queue.ReadResponse(TimeSpan.FromSeconds(10)).Response.HasException);
 				queue.Close(false);
 				Assert.Throws<QueueClosedException>(() => queue.ReadResponse());
+
+				Assert.True(new GenericHttpNetworkRequest(new Uri(server.Url + "slow")).Send(TimeSpan.FromMilliseconds(300)).HasException);
+
+				var idle = new NetworkQueue("idle", new Policy());
+				var rejecting = new Policy();
+				idle.SendRequest(new GenericHttpNetworkRequest(new Uri(server.Url + "gated")) { RetryPolicy = rejecting });
+				NetworkTests.WaitFor(() => arrived);
+				idle.Close(true);
+				gate.Set();
+				NetworkTests.WaitFor(() => rejecting.Rejected);
+				Thread.Sleep(200);
+				Assert.Throws<QueueClosedException>(() => idle.ReadResponse(TimeSpan.FromSeconds(10)));
 			}
 		}
 	}

@@ -207,6 +207,7 @@ namespace Raltero.Tests
 			Assert.InRange(offers.TokenSaleSecondsRemaining, 598, 600);
 
 			Assert.IsType<SocialLinkNotFoundException>(new ProxyClientResponse("{\"error\":\"socialLinkNotFound\",\"errorCode\":404}").Error);
+			Assert.Equal((int)ProxyClientException.ProxyClientErrorCode.InvalidResponse, new ProxyClientResponse("[1]").Error.ErrorCode);
 			Assert.Throws<ArgumentException>(() => new TokenBundleOffers(new ProxyClientResponse("{\"result\":{\"tokenOffers\":5}}")));
 			Assert.Throws<ArgumentException>(() => new VerifiedReceipt(JsonEncoder.Deserialize("{\"balance\":50}")));
 		}

@@ -116,6 +116,12 @@ namespace Raltero.Tests
 			Assert.NotNull(set.DownloadStats.WhenCompleted);
 			Assert.True(set.IsComplete);
 			Assert.True(updates > 0);
+
+			var empty = new DownloadSet("none");
+			empty.Start();
+			bool emptyDone = false;
+			empty.DownloadComplete += (s, e) => emptyDone = true;
+			Assert.True(emptyDone);
 		}
 
 		[Fact]

@@ -54,9 +54,10 @@ namespace Raltero.Tests
 		/// The shipped settings file, pointed at the stand-in server, with changes to its
 		/// configuration.
 		/// </summary>
-		public static string WriteSettings(Action<System.Collections.Generic.Dictionary<string, object>> change)
+		public static string WriteSettings(Action<System.Collections.Generic.Dictionary<string, object>> change, bool debug = true)
 		{
 			var settings = Raltero.Utils.Json.JsonEncoder.ParseFile(Path.Combine(AppContext.BaseDirectory, "raltero.settings.json"));
+			settings["debug"] = debug;
 			settings["proxy_server_url"] = string.Format("http://127.0.0.1:{0}/proxy", Server.Port);
 			settings["secret_key"] = "test-secret";
 			settings["proxy_certificate"] = Path.Combine(AppContext.BaseDirectory, "proxy.cer");

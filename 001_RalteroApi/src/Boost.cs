@@ -24,10 +24,9 @@ namespace Raltero.Api {
             T value = defaultValue;
             if (BoostData.ContainsKey(key))
             {
-                // A direct cast, so the stored object must be exactly T. "tbm_id" must be a boxed
-                // Int64 and "purchase_amount" a boxed double; a whole number such as 5 arriving as
-                // Int64 makes the double cast throw InvalidCastException.
-                value = (T)BoostData[key];
+                // Converted rather than cast, so a whole purchase amount such as 5 that a parser
+                // boxed as Int64 still reads as a double.
+                value = (T)Convert.ChangeType(BoostData[key], typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             }
             return value;
         }

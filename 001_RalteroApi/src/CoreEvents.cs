@@ -407,16 +407,18 @@ namespace Raltero.Api
             EventType = new AnalyticEventType(values["type"] as string);
             EventVerb = new AnalyticEventVerb(values["verb"] as string);
             // A "data" value that is not a Dictionary<string, object> yields null here, and
-            // InternalEventData then starts an empty one.
-            eventData = values["data"] as Dictionary<string, object>;
+            // InternalEventData then starts an empty one. A decoded dictionary is copied so its
+            // keys ignore case again.
+            var data = values["data"] as Dictionary<string, object>;
+            eventData = (data == null) ? null : new Dictionary<string, object>(data, StringComparer.InvariantCultureIgnoreCase);
 
-            // A string timestamp is parsed, and one that cannot be parsed falls back to the
-            // current UTC time. Any non-string value goes to JsonEncoder.DecodeDateTime.
+            // A string timestamp is parsed and kept in UTC, and one that cannot be parsed falls
+            // back to the current UTC time. Any non-string value goes to JsonEncoder.DecodeDateTime.
             var whenValue = values["when"] as string;
             if (whenValue != null)
             {
                 DateTime parsed;
-                if (DateTime.TryParse(whenValue, out parsed))
+                if (DateTime.TryParse(whenValue, null, System.Globalization.DateTimeStyles.AdjustToUniversal, out parsed))
                 {
                     When = parsed;
                 }

@@ -5,6 +5,7 @@ namespace Raltero.Api {
     public class GameTimeMonitor : MonoBehaviour {
 
         int timeIndex = 0;
+        bool cancelled;
         /// <summary>
         /// Minutes between reports. The first ten reports come a minute apart, then every five
         /// minutes, because the index stops at the last entry.
@@ -20,11 +21,16 @@ namespace Raltero.Api {
         public static GameTimeMonitor Activate(GameObject gameObject)
         {
             // An existing monitor is reused, so Activate on the same object never adds a second
-            // one.
+            // one. A cancelled one is started again.
             GameTimeMonitor timeMonitor = gameObject.GetComponent<GameTimeMonitor>();
             if (timeMonitor == null)
             {
                 timeMonitor = gameObject.AddComponent<GameTimeMonitor>();
+            }
+            else if (timeMonitor.cancelled)
+            {
+                timeMonitor.cancelled = false;
+                timeMonitor.Start();
             }
             
             return timeMonitor;
@@ -37,6 +43,7 @@ namespace Raltero.Api {
         {
             // Stops by name, which must match the string used in Start.
             StopCoroutine("GameTimeCoroutine");
+            cancelled = true;
         }
             
         void Start()

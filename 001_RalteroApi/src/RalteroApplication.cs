@@ -791,7 +791,7 @@ namespace Raltero.Api {
 		}
 
 		private void HandleUnhandledException(object sender, UnhandledExceptionEventArgs e) {
-			LogError("Unhandled Exception: {0}", e.ExceptionObject as Exception);
+			LogError(string.Format("Unhandled Exception: {0}", e.ExceptionObject));
 		}
 
 		private void HandleAudits(object sender, Raltero.Utils.Audit.AuditEventArgs e) {

@@ -71,6 +71,8 @@ namespace Raltero.Api
 	    public void Launch(String title, String message, String confirmText, String cancelText, DialogueType type, Raltero.Utils.AsyncResultHandler<DialogueResult> clientHandler)
         {
 	        this.ClientHandler = clientHandler;
+	        this.ClientHandlerEx = null;
+	        this.ClientHandlerUserData = null;
 	        this.Title = title;
 	        this.ConfirmText = confirmText;
 	        this.CancelText = cancelText;
@@ -94,6 +96,8 @@ namespace Raltero.Api
 	    public void Launch(Raltero.Utils.AsyncResultHandler<DialogueResult> clientHandler)
         {
 	        this.ClientHandler = clientHandler;
+	        this.ClientHandlerEx = null;
+	        this.ClientHandlerUserData = null;
 	        this.Title = null;
 	        this.ConfirmText = null;
 	        this.CancelText = null;
@@ -200,11 +204,11 @@ namespace Raltero.Api
 	    public static void ShowCustom(string title, string message, string confirmText, string cancelText, string prefabName, System.Object userData, Raltero.Utils.AsyncResultHandler<DialogueResult, System.Object> clientHandler)
         {
 	        Instance.customPrefabToLoad = prefabName;
+	        // A null ClientHandler is passed here, so only ClientHandlerUserData receives the
+	        // result. It is set after the launch, which clears the handlers of a replaced dialog.
+	        RalteroDialogue.Instance.Launch(title, message, confirmText, cancelText, prefabName, null);
 	        Instance.userData = userData;
 	        Instance.ClientHandlerUserData = clientHandler;
-	        // A null ClientHandler is passed here, so only ClientHandlerUserData receives the
-	        // result.
-	        RalteroDialogue.Instance.Launch(title, message, confirmText, cancelText, prefabName, null);
 	    }
 
 	    public static void ShowCustom(string title, string message, string prefabName, Raltero.Utils.AsyncResultHandler<DialogueResult> clientHandler)
@@ -215,10 +219,10 @@ namespace Raltero.Api
 	    public static void ShowCustom(string prefabName, CustomDialogueSetup customDialogueSetup, Raltero.Utils.AsyncResultHandler<DialogueResult, GameObject> clientHandler)
         {
 	        Instance.customDialogueSetup = customDialogueSetup;
-	        Instance.ClientHandlerEx = clientHandler;
 	        // Title and texts are null. The customDialogueSetup set just above takes the place of
 	        // the default text setup.
 	        RalteroDialogue.ShowCustom(null, null, null, null, prefabName, null);
+	        Instance.ClientHandlerEx = clientHandler;
 	    }
 
 	    public static void SetDialoguePrefab(DialogueType type, string prefab)
@@ -311,7 +315,7 @@ namespace Raltero.Api
 			RalteroApplication.Instance.ApplicationState = RalteroApplicationState.Modal;
 
 			// Opening a dialog while another is shown destroys the old prefab. Its client handlers
-			// are not called.
+			// are not called; the launch has already replaced them.
 			if (IsPanelOpen () && currentDialoguePrefab != null)
 			{
 				Destroy (currentDialoguePrefab);
@@ -360,6 +364,7 @@ namespace Raltero.Api
 					throw new System.ArgumentException(string.Format("Prefab cannot be instantiated: '{0}'", dialoguePrefab));
 				}
 				// support two ways of defining custom logic: using standard one or injected one
+				currentDialogueView = null;
 				foreach (Component component in currentDialoguePrefab.GetComponents(typeof(IRalteroDialogueView)))
 				{
 					var dialogueView = component as IRalteroDialogueView;

@@ -126,11 +126,14 @@ namespace Raltero.Metrics
             }
 
             // Fast path: a cached id already has its leaf, so the value is updated in place and
-            // nothing is added to the cache again.
+            // nothing is added to the cache again. A cached group stays untouched, as below.
             if (this.CachedProperties.ContainsKey(id))
             {
                 IMetricSystemDataProperty cachedItem = this.CachedProperties[id];
-                cachedItem.UpdateValue(property);
+                if (!(cachedItem is GroupMetricSystemDataProperty))
+                {
+                    cachedItem.UpdateValue(property);
+                }
                 return;
             }
 

@@ -17,8 +17,8 @@ namespace Raltero.Metrics
             this.Data = property.Value;
         }
 
-        private MetricValue Data { set; get; }
+        public MetricValue Data { private set; get; }
 
-        private MetricId Id { set; get; }
+        public MetricId Id { private set; get; }
     }
 }

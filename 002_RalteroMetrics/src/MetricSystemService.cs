@@ -274,16 +274,14 @@ namespace Raltero.Metrics
         /// </summary>
         private void LoadPlayerGameData()
         {
-            if (RalteroApplication.Instance.IsDebug)
+            // Loaded in every build, since every build saves.
+            try
             {
-                try
-                {
-                    this.LoadLocalPlayerGameData();
-                }
-                catch (Exception e)
-                {
-                    RalteroApplication.LogWarning("Failed to load local player metric data: {0}", e.Message);
-                }
+                this.LoadLocalPlayerGameData();
+            }
+            catch (Exception e)
+            {
+                RalteroApplication.LogWarning("Failed to load local player metric data: {0}", e.Message);
             }
         }
 

@@ -55,12 +55,17 @@ namespace Raltero.Network
             try
             {
                 // A reply whose top level is valid JSON but not an object leaves Response null,
-                // and the ContainsKey check below then throws.
+                // which is an InvalidResponse error like a reply that does not parse.
                 this.Response = MiniJSON.Json.Deserialize(responseStr) as Dictionary<string, object>;
             }
             catch (Exception ex)
             {
                 this.Error = new ProxyClientException(ProxyClientException.ProxyClientErrorCode.InvalidResponse, String.Format("Error parsing response: '{0}'", responseStr), ex);
+                return;
+            }
+            if (this.Response == null)
+            {
+                this.Error = new ProxyClientException(ProxyClientException.ProxyClientErrorCode.InvalidResponse, String.Format("Error parsing response: '{0}'", responseStr));
                 return;
             }
 

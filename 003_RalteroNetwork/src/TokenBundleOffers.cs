@@ -241,10 +241,14 @@ namespace Raltero.Network
 		/// <param name="offers">The <see cref="Raltero.Api.ITokenBundleOffers"/> to compare with the current <see cref="System.Object"/>.</param>
 		public bool Equals (ITokenBundleOffers offers)
 		{
-			// Map.Add throws ArgumentException when the other set repeats a product id.
+			// A set that repeats a product id is not equal.
 			var map = new Dictionary<string, int>();
 			foreach (var offer in offers)
 			{
+				if (map.ContainsKey(offer.ProductId))
+				{
+					return false;
+				}
 				map.Add(offer.ProductId, 1);
 			}
 

@@ -162,7 +162,8 @@ namespace Raltero.NetworkPlus
 
         /// <summary>
         /// Request failures never escape. GetResponse raises a WebException for non-success status
-        /// codes, and that exception, like any other, is routed to CreateResponse(Exception).
+        /// codes, and that exception, like any other, is routed to CreateResponse(Exception). A
+        /// timeout, when given, bounds the request.
         /// </summary>
         [ThreadSafe]
         public override AsyncCallResult Send (TimeSpan? timeout = null)
@@ -171,6 +172,10 @@ namespace Raltero.NetworkPlus
             try
             {
                 var webRequest = CreateWebRequest(EndPoint);
+                if (timeout.HasValue)
+                {
+                    webRequest.Timeout = (int)timeout.Value.TotalMilliseconds;
+                }
                 using (HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse())
                 {
                     // Cancellation is checked only after the response has arrived. The call is not
@@ -188,6 +193,12 @@ namespace Raltero.NetworkPlus
             catch (Exception ex)
             {
                 result = CreateResponse(ex);
+                // A status error carries the server's response, which is released here.
+                var webException = ex as WebException;
+                if (webException != null && webException.Response != null)
+                {
+                    webException.Response.Close();
+                }
             }
             return result;
         }

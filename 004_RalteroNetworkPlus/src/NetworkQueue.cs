@@ -30,7 +30,7 @@ namespace Raltero.NetworkPlus
             // what is left and then receive QueueClosedException.
             if (isIdle && Queue.IsClosed)
             {
-                responseQueue.Close(true);
+                ResponseQueue.Close(true);
             }
         }
 

@@ -35,9 +35,9 @@ namespace Raltero.SideLoading
             add
             {
                 this.setCompleteListeners += value;
-                // A listener added after the set already finished is called at once, so late
-                // subscribers still get the completion.
-                if (this.CheckComplete())
+                // A listener added after the set already finished, an empty one included, is
+                // called at once, so late subscribers still get the completion.
+                if (this.IsComplete || this.CheckComplete())
                 {
                     // If this set is already complete then send event process's immediately.
                     value(this, EventArgs.Empty);
