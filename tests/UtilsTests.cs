@@ -37,6 +37,8 @@ namespace Raltero.Tests
 			Assert.Null(Validation.CheckRangeInclusive((int?)null, 1, 5, "v"));
 			var ex = Assert.Throws<ArgumentOutOfRangeException>(() => Validation.CheckPositive(-3f, "f"));
 			Assert.Contains("Value must be > 0", ex.Message);
+			Assert.Equal(3, Validation.CheckNotEmpty(Enumerable.Range(1, 3).Where(i => i > 0), "seq").Count());
+			Assert.Throws<ArgumentException>(() => Validation.CheckNotEmpty(Enumerable.Empty<int>().Where(i => i > 0), "seq"));
 		}
 
 		[Fact]
@@ -138,6 +140,7 @@ namespace Raltero.Tests
 			string formatted = JsonEncoder.FormatJson(back);
 			Assert.Contains("    \"n\": 5", formatted);
 			Assert.Equal(text, JsonEncoder.Serialize(JsonEncoder.Deserialize(formatted)));
+			Assert.Equal(DayOfWeek.Friday, JsonEncoder.DecodeEnum(typeof(DayOfWeek), JsonEncoder.Deserialize("{\"d\":5}")["d"]));
 		}
 
 		public class Sample : IJsonSerialization
@@ -217,6 +220,13 @@ namespace Raltero.Tests
 			Assert.Equal(new[] { true, false, true, false }, seen);
 			Assert.Throws<ServiceNotAvailableException>(() => discovery.GetRequiredService<Extender>());
 			Assert.Throws<ArgumentException>(() => discovery.Add(typeof(Extender), "not one"));
+			ServiceDependencyDelegate<Extender> once = null;
+			once = (s, added) => { if (added) discovery.RemoveDependency(once); };
+			var late = new List<bool>();
+			discovery.AddDependency(once);
+			discovery.AddDependency<Extender>((s, added) => late.Add(added));
+			discovery.Add(new Extender());
+			Assert.Equal(new[] { true }, late);
 		}
 
 		class Item : NamedAuditItem { public Item(string n) : base(n) { } }
@@ -236,6 +246,9 @@ namespace Raltero.Tests
 				Thread.Sleep(1100);
 				Assert.Equal(first, e.ToString());
 				Assert.Contains("[Warning] UtilsTests: Login|Failed: user bob", first);
+				var error = new InvalidOperationException("boom");
+				new AuditHelper(this).Audit(new Item("Login"), "Crashed", error);
+				Assert.Same(error, seen.Last().Exception);
 			}
 			finally { AuditLog.Audits -= handler; }
 		}
@@ -271,6 +284,14 @@ namespace Raltero.Tests
 			queue.Insert(7);
 			Assert.True(reader.Join(2000));
 			Assert.Equal(7, got);
+			queue.Insert(8);
+			queue.Insert(9);
+			new Thread(() => { Thread.Sleep(100); queue.GetItem(); }).Start();
+			queue.Insert(10, ThreadSafeQueue<int>.InfiniteTimeout);
+			new Thread(() => { Thread.Sleep(100); queue.Insert(11); }).Start();
+			Assert.Equal(9, queue.GetItem(ThreadSafeQueue<int>.InfiniteTimeout));
+			Assert.Equal(10, queue.GetItem(ThreadSafeQueue<int>.InfiniteTimeout));
+			Assert.Equal(11, queue.GetItem(ThreadSafeQueue<int>.InfiniteTimeout));
 			queue.Close(false);
 			Assert.Throws<QueueClosedException>(() => queue.GetItem());
 			Assert.Throws<QueueClosedException>(() => queue.Insert(1));
@@ -368,6 +389,8 @@ namespace Raltero.Tests
 			Assert.True(dict.Remove("k42"));
 			Assert.False(dict.ContainsKey("k42"));
 			Assert.Equal("k7", dict.ReturnMatchedKeyOrNull(k => k == "k7"));
+			foreach (string key in dict.Keys) { dict[key + "x"] = 0; }
+			Assert.True(dict.ContainsKey("k7x"));
 		}
 	}
 }

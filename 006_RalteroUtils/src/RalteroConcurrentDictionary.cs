@@ -41,9 +41,8 @@ namespace Raltero.Utils
 				m_lock.EnterReadLock();
 				try
 				{
-					// This returns the live key collection, not a copy. Enumerating it after the
-					// lock is released is not protected.
-					return m_dictionary.Keys;
+					// The keys of a copy, so enumerating them after the lock is released is safe.
+					return new Dictionary<TKey, TValue>(m_dictionary).Keys;
 
 				}
 				finally

@@ -280,9 +280,15 @@ namespace Raltero.Utils
 		{
 			if (enumerable != null)
 			{
-				// A fresh enumerator is used only for the test, so the caller's later enumeration
-				// evaluates the sequence again from the start.
-				CheckNotEmpty(enumerable.GetEnumerator(), name);
+				// A fresh enumerator is used only for the test and disposed, so the caller's later
+				// enumeration evaluates the sequence again from the start.
+				using (IEnumerator<T> enumerator = enumerable.GetEnumerator())
+				{
+					if (!enumerator.MoveNext())
+					{
+						throw new ArgumentException("IEnumerator cannot be empty", name);
+					}
+				}
 			}
 
 			return enumerable;

@@ -50,7 +50,10 @@ namespace Raltero.Utils.Audit
         /// <value>The description.</value>
         public string Description { get; private set; }
 
-        private Exception Exception { set { exception = value; } }
+        /// <summary>
+        /// Gets the exception audited with the entry, if any.
+        /// </summary>
+        public Exception Exception { get { return exception; } private set { exception = value; } }
 
         /// <summary>
         /// Gets the severity.
@@ -63,7 +66,7 @@ namespace Raltero.Utils.Audit
         public override string ToString()
         {
             // The printed time is the one stored when the event was built, in UTC. The exception is
-            // not part of the text.
+            // not part of the text; listeners read it from Exception.
             return string.Format("{0} [{1}] {2}: {3}|{4}: {5}",
                 when, Severity, Auditor, AuditType, AuditAction, Description);
         }

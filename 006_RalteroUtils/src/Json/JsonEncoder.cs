@@ -271,13 +271,18 @@ namespace Raltero.Utils.Json
 		}
 
 		/// <summary>
-		/// Non-enum values must be strings. The parse ignores case.
+		/// A number, as the encoder stores enums, gives the member of that value; a string is
+		/// parsed ignoring case.
 		/// </summary>
 		public static object DecodeEnum(Type enumType, object value)
 		{
 			if (value.GetType().IsEnum)
 			{
 				return value;
+			}
+			if (!(value is string))
+			{
+				return Enum.ToObject(enumType, value);
 			}
 			return Enum.Parse(enumType, value as string, true);
 		}

@@ -265,6 +265,12 @@ namespace Raltero.Utils.Net
 			catch ( Exception ex )
 			{
 				OnError( ex );
+				// A status error carries the server's response, which is released here.
+				WebException webException = ex as WebException;
+				if ( webException != null && webException.Response != null )
+				{
+					webException.Response.Close( );
+				}
 			}
 		}
 

@@ -57,6 +57,9 @@ namespace Raltero.Utils.Queue
         /// </summary>
         public void Close( bool waitForPendingItems )
         {
+            // The list lock is taken first, in the same order as removal, so closing never
+            // clears the list while another thread changes it.
+            lock ( queue )
             lock ( this )
             {
                 if ( State == QueueState.Open )

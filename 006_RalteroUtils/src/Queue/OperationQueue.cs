@@ -308,7 +308,16 @@ namespace Raltero.Utils.Queue
 
 						do
 						{
-							result = operation.Execute( null );
+							// An exception from Execute is the operation's result, so it still
+							// completes.
+							try
+							{
+								result = operation.Execute( null );
+							}
+							catch ( Exception ex )
+							{
+								result = new AsyncCallResult( ex );
+							}
 						}
 						while ( !this.CompleteOperation( operation, result ) );
 					}

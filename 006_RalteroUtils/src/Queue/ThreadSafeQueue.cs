@@ -55,8 +55,8 @@ namespace Raltero.Utils.Queue
 		{
 			var maxWaitTime = DateTime.MaxValue;
 
-			// If we have a timeout, calculate the maximum wait time.
-			if ( timeout.HasValue )
+			// If we have a timeout, calculate the maximum wait time. InfiniteTimeout has none.
+			if ( timeout.HasValue && timeout.Value != InfiniteTimeout )
 			{
 				// DateTime.MaxValue stands for no deadline. Adding a very large span here throws
 				// ArgumentOutOfRangeException.
@@ -173,8 +173,8 @@ namespace Raltero.Utils.Queue
 			// item stays at default(T) on every path that throws.
 			item = default(T);
 
-			// If we have a timeout, calculate the maximum wait time.
-			if ( timeout.HasValue )
+			// If we have a timeout, calculate the maximum wait time. InfiniteTimeout has none.
+			if ( timeout.HasValue && timeout.Value != InfiniteTimeout )
 			{
 				maxWaitTime = DateTime.UtcNow.Add( timeout.Value );
 			}

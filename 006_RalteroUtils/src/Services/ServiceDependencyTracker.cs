@@ -86,8 +86,8 @@ namespace Raltero.Utils.Services
 				// Get the list of dependencies for the service type.
 				var dependencyList = GetDependencyList( serviceType );
 
-				// Notify each dependency.
-				foreach ( Delegate dependency in dependencyList )
+				// Notify each dependency, from a copy so that a callback may add or remove one.
+				foreach ( Delegate dependency in new List<object>( dependencyList ) )
 				{
 					// Fire the dependency, use the object overload to reference the
 					// specific service type uniquely.
