@@ -10,12 +10,12 @@ namespace Raltero.Api
         /// <summary>
         /// Initializes a new instance of the <see cref="Api.ApplicationStateEventArgs"/> class.
         /// </summary>
-        /// <param name="gameState">Game state.</param>
-        public ApplicationStateEventArgs(ApplicationState gameState)
+        /// <param name="applicationState">Application state.</param>
+        public ApplicationStateEventArgs(ApplicationState applicationState)
         {
             // Stored as given. The state cannot change afterwards, so each new state needs a new
             // instance.
-            ApplicationState = gameState;
+            ApplicationState = applicationState;
         }
 
         /// <summary>

@@ -131,15 +131,15 @@ namespace Raltero.Api
             }
             else if (analyticEvent.IsEventType(PurchaseEventTypes.Boost))
             {
-                BoostBundlePurchaseAnalytic pointBundlePurchaseAnalytic = analyticEvent as BoostBundlePurchaseAnalytic;
+                BoostBundlePurchaseAnalytic boostPurchaseAnalytic = analyticEvent as BoostBundlePurchaseAnalytic;
                 proxy.ReportPurchase(
                     RalteroApplication.Instance.ActiveUserSession, 
-                    pointBundlePurchaseAnalytic.BundleId,
-                    pointBundlePurchaseAnalytic.Price,
-                    pointBundlePurchaseAnalytic.CurrencyCode,
-                    pointBundlePurchaseAnalytic.TransactionId, 
-                    pointBundlePurchaseAnalytic.Origin,
-                    pointBundlePurchaseAnalytic.FullName,
+                    boostPurchaseAnalytic.BundleId,
+                    boostPurchaseAnalytic.Price,
+                    boostPurchaseAnalytic.CurrencyCode,
+                    boostPurchaseAnalytic.TransactionId, 
+                    boostPurchaseAnalytic.Origin,
+                    boostPurchaseAnalytic.FullName,
                     RalteroProductType.Boost,
                     ConfirmListener);
             }
@@ -179,18 +179,18 @@ namespace Raltero.Api
 
         private void AnnouncementEventListener(IAnalyticEvent analyticEvent)
         {
-            AnnouncementAnalytic adAnalytic = analyticEvent as AnnouncementAnalytic;
-            if (adAnalytic != null)
+            AnnouncementAnalytic announcementAnalytic = analyticEvent as AnnouncementAnalytic;
+            if (announcementAnalytic != null)
             {
                 IProxyClient proxy = RalteroApplication.Instance.GetService<IProxyClient>();
                 if (proxy == null) return;
                 proxy.ReportEvent(
                     RalteroApplication.Instance.ActiveUserSession,
-                    adAnalytic.EventClass,
-                    adAnalytic.EventType,
-                    adAnalytic.Campaign,
-                    adAnalytic.Label,
-                    adAnalytic.EventData,
+                    announcementAnalytic.EventClass,
+                    announcementAnalytic.EventType,
+                    announcementAnalytic.Campaign,
+                    announcementAnalytic.Label,
+                    announcementAnalytic.EventData,
                     ConfirmListener);
             }
         }

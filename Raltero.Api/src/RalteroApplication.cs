@@ -198,9 +198,9 @@ namespace Raltero.Api {
 					Dictionary<string, object> dict = PlatformProvider.SystemInfo["system"] as Dictionary<string, object>;
 					if(dict.ContainsKey("manufacturer"))
 					{
-						var mfgValue = dict["manufacturer"] as string;
+						var manufacturer = dict["manufacturer"] as string;
 
-						if(mfgValue.ToLower().Contains("amazon"))
+						if(manufacturer.ToLower().Contains("amazon"))
 						{
 							return true;
 						}
@@ -285,8 +285,8 @@ namespace Raltero.Api {
 					}
 				});
 			} else {
-				var context2 = new Dictionary<string, object>();
-				context2.Add("context", context);
+				var dialogueContext = new Dictionary<string, object>();
+				dialogueContext.Add("context", context);
 				RalteroDialogue.Instance.Launch(
 					"Need More Tokens?",
 					"Select from the following options:",
@@ -294,7 +294,7 @@ namespace Raltero.Api {
 					"No Thanks",
 					RalteroDialogue.DialogueType.buyTokensInGame,
 					"TokenBundleMoreOptionsDialogue",
-					context2,
+					dialogueContext,
 					(result) => {
 						if (result.HasException) {
 							LogError("Buy Token Dialog", result.Exception);
@@ -832,7 +832,6 @@ namespace Raltero.Api {
 		}
 
 		private void HandleStateChange(object sender, Raltero.Utils.Events.ValueChangedEventArgs<RalteroApplicationState> e) {
-			RalteroApplicationState s = e.Value;
 		}
 
 		private void HandlePlatformAnalyticEvents(IAnalyticEvent analyticEvent) {
@@ -908,7 +907,7 @@ namespace Raltero.Api {
 						if (logWriter == null) {
 							var listWriter = new Raltero.Utils.LogWriter.ListLogWriter("temp");
 							var saveWriter = new UnityDebugLogWriter(typeof(RalteroApplication).Name);
-							((Raltero.Utils.LogWriter.ListLogWriter)listWriter).Replay(saveWriter);
+							listWriter.Replay(saveWriter);
 							logWriter = saveWriter;
 
 							Raltero.Utils.LogWriter.ComponentLog.ComponentLogWriter = logWriter;

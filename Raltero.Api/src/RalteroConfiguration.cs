@@ -40,16 +40,16 @@ namespace Raltero.Api
 
         private const string StorePurchaseTimeoutKey = "store_purchase_timeout";
         private const string StoreGetProductTimeoutKey = "store_getproduct_timeout";
-        private const string StoreRefreshInvervalKey = "store_refresh_interval";
+        private const string StoreRefreshIntervalKey = "store_refresh_interval";
         private const string BoostPurchasingAvailableKey = "boost_purchasing_available";
 
         private const string OptionalDownloadTimeoutKey = "optional_download_timeout";
 
         private const string AnnouncementsFeatureEnabledKey = "announcements_feature_enabled";
 
-        private const string ManifestRefreshInvervalKey = "manifest_refresh_interval";
+        private const string ManifestRefreshIntervalKey = "manifest_refresh_interval";
         
-        private const string ConfigurationRefreshInvervalKey = "configuration_refresh_interval";
+        private const string ConfigurationRefreshIntervalKey = "configuration_refresh_interval";
         
         private const string UseProxyClientPlusKey = "use_proxy_client_plus";
         private const string MesmoMobileIndexUrlKey = "mesmo_mobile_index_url";
@@ -316,7 +316,7 @@ namespace Raltero.Api
             {
                 // A missing key falls back to 5 minutes. Unlike the timeouts there is no infinite
                 // default, and a configured value is in milliseconds.
-                var intervalValue = GetConfigurationValue(StoreRefreshInvervalKey, null);
+                var intervalValue = GetConfigurationValue(StoreRefreshIntervalKey, null);
                 if (intervalValue == null)
                 {
                     return TimeSpan.FromMinutes(5);
@@ -386,14 +386,14 @@ namespace Raltero.Api
             {
                 // A missing key falls back to 60 minutes; a configured value is in milliseconds,
                 // so 3600000 matches that default.
-                var invervalValue = GetConfigurationValue(ManifestRefreshInvervalKey, null);
-                if (invervalValue == null)
+                var intervalValue = GetConfigurationValue(ManifestRefreshIntervalKey, null);
+                if (intervalValue == null)
                 {
                     return TimeSpan.FromMinutes(60);
                 }
                 else
                 {
-                    return TimeSpan.FromMilliseconds(Convert.ToInt64(invervalValue));
+                    return TimeSpan.FromMilliseconds(Convert.ToInt64(intervalValue));
                 }
             }
         }
@@ -407,14 +407,14 @@ namespace Raltero.Api
             get
             {
                 // A missing key falls back to 60 minutes; a configured value is in milliseconds.
-                var invervalValue = GetConfigurationValue(ConfigurationRefreshInvervalKey, null);
-                if (invervalValue == null)
+                var intervalValue = GetConfigurationValue(ConfigurationRefreshIntervalKey, null);
+                if (intervalValue == null)
                 {
                     return TimeSpan.FromMinutes(60);
                 }
                 else
                 {
-                    return TimeSpan.FromMilliseconds(Convert.ToInt64(invervalValue));
+                    return TimeSpan.FromMilliseconds(Convert.ToInt64(intervalValue));
                 }
             }
         }

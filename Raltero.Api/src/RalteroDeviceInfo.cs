@@ -16,7 +16,7 @@ namespace Raltero.Api
 
         /// <summary>
         /// Aspect ratios are stored as width/height × 100 truncated, so 133 stands for 4:3 and 177
-        /// for 16:9. They must stay in ascending order for the lookup in SetAspectRatio.
+        /// for 16:9. They must stay in ascending order for the lookup in ToStandardAspectRatio.
         /// </summary>
         private static readonly int[] standardAspectRatios = new int[]
                                                                  {
@@ -65,8 +65,8 @@ namespace Raltero.Api
             }
             // The ratio is truncated, not rounded. For example 1136×640 gives 177.5, which becomes
             // 177.
-            this.EffectiveAspectRatio = (int)(((float)ScreenWidth / (float)ScreenHeight) * 100);
-            this.AspectRatio = SetAspectRatio(EffectiveAspectRatio);
+            this.EffectiveAspectRatio = (int)(((float)ScreenWidth / ScreenHeight) * 100);
+            this.AspectRatio = ToStandardAspectRatio(EffectiveAspectRatio);
             // The bucket is chosen from the longer side only: 1920 and up is High, 960 to 1919 is
             // Standard, and anything below is Low.
             if (ScreenWidth >= 1920)
@@ -182,7 +182,7 @@ namespace Raltero.Api
         /// stops at index 4 (177), which gives index 3 and so 166. Values below 125 clamp to 125,
         /// and values of 177 or more give 177.
         /// </summary>
-        private int SetAspectRatio(int effectiveAspectRatio)
+        private int ToStandardAspectRatio(int effectiveAspectRatio)
         {
             int result = 0;
             for (; result < standardAspectRatios.Length; result++)

@@ -272,7 +272,7 @@ namespace Raltero.Api
 		}
 
         /// <summary>
-        /// This runs only once. customPrefab has no entry, so showNotification reads
+        /// This runs only once. customPrefab has no entry, so ShowDialoguePrefab reads
         /// customPrefabToLoad for it instead.
         /// </summary>
         static void SetupDefaultDialoguePrefabs()
@@ -304,9 +304,9 @@ namespace Raltero.Api
 			}
 		}
 
-		void ShowDialog(DialogueType _dialogueType)
+		void ShowDialog(DialogueType type)
 		{		
-			dialogueType = _dialogueType;
+			dialogueType = type;
 
 			string msg = string.Format ("Launching dialogue: {0}", dialogueType);
 			RalteroApplication.Instance.LeaveBreadcrumb (msg);
@@ -322,10 +322,10 @@ namespace Raltero.Api
 				currentDialoguePrefab = null;
 				RalteroApplication.Instance.ApplicationState = RalteroApplicationState.Active;
 			}
-            setForMobileOrTablet();
+            OpenDialoguePanel();
 		}
 
-		private void setForMobileOrTablet()
+		private void OpenDialoguePanel()
 		{
 			gameDialoguePanel = GameObject.Find ("GameDialoguePanel");
 			gameDialoguePanel.SetActive (true); //its disabled by default, this basically renders the overlay on the current camera.
@@ -334,14 +334,14 @@ namespace Raltero.Api
 
 			SetupDefaultDialoguePrefabs ();
 			
-			showNotification ();
+			ShowDialoguePrefab ();
 
 			// The dialog camera is switched on only after the prefab exists. Both the camera and
 			// the panel are found by name and must be present in the scene.
 			inGameDialogueCamera.GetComponent<Camera>().enabled = true;  //Camera must be disabled by default.
 		}
 		
-		private void showNotification()
+		private void ShowDialoguePrefab()
 		{
 			string dialoguePrefab;
 			if (dialogueType == DialogueType.customPrefab)

@@ -12,7 +12,7 @@ namespace Raltero.Api
             Bundle = bundleData;
         }
 
-        public System.Collections.Generic.Dictionary<string, object> Bundle { get; private set; }
+        public Dictionary<string, object> Bundle { get; private set; }
         public string ProductId { get { return GetBundleValue(ProductIdKey, (string) null); } }
         /// <summary>
         /// The casts assume the JSON parser yields long for integers and double for decimals. Other

@@ -23,15 +23,15 @@ namespace Raltero.Api
 
             ActivePaylines = activePaylines;
             // For example, 20 of 25 paylines gives 0.8.
-            PaylineRatio = (float)activePaylines / (float)maxPaylines;
+            PaylineRatio = (float)activePaylines / maxPaylines;
             BetPerLine = betPerLine;
-            BetPerLineRatio = (float) BetPerLine / (float) maxBetPerLine;
+            BetPerLineRatio = (float) BetPerLine / maxBetPerLine;
             // For example, 20 lines at a bet of 5 per line gives a total bet of 100. The
             // multiplication is done in long.
             TotalBet = ActivePaylines * BetPerLine;
             // A zero balance gives PositiveInfinity rather than dividing by zero. For example, a
             // bet of 100 against a balance of 400 gives 0.25.
-            if (userTokenBalance > 0) UserBetRatio = (float) TotalBet / (float) userTokenBalance;
+            if (userTokenBalance > 0) UserBetRatio = (float) TotalBet / userTokenBalance;
             else UserBetRatio = float.PositiveInfinity;
         }
 
