@@ -16,7 +16,7 @@ namespace Raltero.Metrics
         /// <summary>
         /// The end of the path that this Directory represents
         /// </summary>
-        private string Name;
+        private string name;
 
         /// <summary>
         /// If this is the root, then their aren't any parents
@@ -50,7 +50,7 @@ namespace Raltero.Metrics
             // path segment matched in GetChild.
             Validation.CheckString(name, "name");
 
-            this.Name = name;
+            this.name = name;
             this.parent = null;
         }
 
@@ -147,8 +147,8 @@ namespace Raltero.Metrics
                 // first value.
                 if (target.Properties[id.Name] is UndefinedMetricSystemDataProperty)
                 {
-                    UndefinedMetricSystemDataProperty oldVersion = target.Properties[id.Name] as UndefinedMetricSystemDataProperty;
-                    target.Properties[id.Name] = new MetricSystemDataProperty(id, property, oldVersion.dataChangedHandler);
+                    UndefinedMetricSystemDataProperty placeholder = target.Properties[id.Name] as UndefinedMetricSystemDataProperty;
+                    target.Properties[id.Name] = new MetricSystemDataProperty(id, property, placeholder.dataChangedHandler);
                 }
                 else if (!(target.Properties[id.Name] is GroupMetricSystemDataProperty))
                 {
@@ -191,7 +191,7 @@ namespace Raltero.Metrics
         /// <returns>True if the item is the root, else false</returns>
         private bool IsRootNode()
         {
-            return this.Name == RootName;
+            return this.name == RootName;
         }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace Raltero.Metrics
         private MetricSystemData GetChild(IList<string> path)
         {
             // If this isn't the root, and this name isn't the same as the path, this isn't a match.
-            if (!this.IsRootNode() && path[0] != this.Name)
+            if (!this.IsRootNode() && path[0] != this.name)
             {
                 return null;
             }
@@ -224,7 +224,7 @@ namespace Raltero.Metrics
                 return this;
             }
 
-            // If this isn't the root, remove the last path element because this metric is already it
+            // If this isn't the root, remove the first path element because this metric is already it
             if (!this.IsRootNode())
             {
                 path.RemoveAt(0);
@@ -290,15 +290,15 @@ namespace Raltero.Metrics
         {
             Validation.CheckNotNull(child, "child");
             // The name doubles as the child key, so an empty one is rejected before it is stored.
-            Validation.CheckString(child.Name, "child.pathName");
+            Validation.CheckString(child.name, "child.pathName");
 
             // A duplicate name is ignored, and the existing child keeps its parent link.
-            if (this.Children.ContainsKey(child.Name))
+            if (this.Children.ContainsKey(child.name))
             {
                 return;
             }
 
-            this.Children.Add(child.Name, child);
+            this.Children.Add(child.name, child);
             child.parent = this;
         }
     }

@@ -184,8 +184,7 @@ namespace Raltero.Metrics
         /// <param name="args">The parameters that were passed into the sender</param>
         private void GameEventHandler(object sender, GameEventArgs args)
         {
-            string destinationPath = args.GameEventMetricPath;
-            MetricPath destinationMetricPath = new MetricPath(destinationPath);
+            MetricPath destinationMetricPath = new MetricPath(args.GameEventMetricPath);
 
             foreach (string propertyName in args.PropertyNames)
             {
