@@ -63,9 +63,9 @@ namespace Raltero.Network
             {
                 sb.AppendFormat("game_request={0}&", Json.Serialize(gameRequest));
             }
-            gameRequest = formParams["raltero_request"];
-            object ralteroTimestamp = ((IDictionary)gameRequest)["timestamp"];
-            sb.AppendFormat("raltero_request={0}&", Json.Serialize(gameRequest));
+            object ralteroRequest = formParams["raltero_request"];
+            object ralteroTimestamp = ((IDictionary)ralteroRequest)["timestamp"];
+            sb.AppendFormat("raltero_request={0}&", Json.Serialize(ralteroRequest));
             signedText = sb.ToString();
 
             // The string to be signed for the signature is the request data, plus secret key, session key and a timestamp

@@ -96,7 +96,7 @@ namespace Raltero.Network
                 this.externalUserData = value;
                 if (value != null)
                 {
-                    this.AddParameters((IJsonSerialization)value, false);
+                    this.AddParameters(value, false);
                 }
             }
         }

@@ -12,7 +12,7 @@ namespace Raltero.Network
     internal class SyncCloudDataRequestHandler : ProxyRequestHandler
     {
         public SyncCloudDataRequestHandler(IUserSession userSession, String key, String jsonPayload, CloudSyncAction action, AsyncResultHandler clientHandler)
-            : base(userSession, GetSyncCloudDataMethod, clientHandler)
+            : base(userSession, SyncCloudDataMethod, clientHandler)
         {
             this.AddParameter(KeyKey, key);
             this.AddParameter(PayloadKey, jsonPayload);
@@ -47,7 +47,7 @@ namespace Raltero.Network
             get { return "Sync cloud data for user."; }
         }
 
-        private const String GetSyncCloudDataMethod = "syncCloudData";
+        private const String SyncCloudDataMethod = "syncCloudData";
         private const String KeyKey = "key";
         private const String ActionKey = "action";
         private const String PayloadKey = "payload";

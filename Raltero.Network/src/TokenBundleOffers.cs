@@ -68,7 +68,7 @@ namespace Raltero.Network
 				var seconds = DateTime.Now.Ticks/TimeSpan.TicksPerSecond; 
 				// Remaining time is the server value minus seconds elapsed since parsing; for
 				// example 600 from the server and 45 seconds later gives 555.
-				var finalSeconds =  StartValueOfSecondsTillEnd - (seconds - originalStartSecond);
+				var finalSeconds =  startValueOfSecondsTillEnd - (seconds - originalStartSecond);
 				// Clamped so callers never see a negative countdown once the sale has ended.
 				return finalSeconds > 0 ? finalSeconds :  0;
 			}
@@ -77,7 +77,7 @@ namespace Raltero.Network
 		/// <summary>
 		/// The start value of seconds till end.
 		/// </summary>
-		private long StartValueOfSecondsTillEnd;
+		private long startValueOfSecondsTillEnd;
 
 		/// <summary>
 		/// The original start second.
@@ -165,7 +165,7 @@ namespace Raltero.Network
 			{
 				// Convert.ToInt32 throws OverflowException for values outside the int range, even
 				// though the field is a long.
-				StartValueOfSecondsTillEnd = Convert.ToInt32( result[TokenSaleSecondsRemainingKey] );
+				startValueOfSecondsTillEnd = Convert.ToInt32( result[TokenSaleSecondsRemainingKey] );
 				hasTimer = true;
 			}
 		}
@@ -193,7 +193,7 @@ namespace Raltero.Network
 		{
 			// Routes the non-generic enumerator through the generic one so both walk the same
 			// list.
-			return (this as IEnumerable<TokenBundle>).GetEnumerator();
+			return GetEnumerator();
 		}
 
 		#endregion

@@ -78,9 +78,9 @@ namespace Raltero.Network
         {
             Validation.CheckNotNull(context, "context");
 
-            UserAccount ua;
-            UserAccountLookup.TryGetValue(context, out ua);
-            return ua;
+            UserAccount account;
+            UserAccountLookup.TryGetValue(context, out account);
+            return account;
         }
 
         /// <summary>
@@ -136,19 +136,19 @@ namespace Raltero.Network
 
             // A missing "accounts" key throws; a value that is not enumerable leaves null and the
             // loop throws NullReferenceException.
-            var enumerable = result["accounts"] as System.Collections.IEnumerable;
+            var accounts = result["accounts"] as System.Collections.IEnumerable;
 
             UserAccount item;
 
-            foreach (Dictionary<string, object> account in enumerable)
+            foreach (Dictionary<string, object> account in accounts)
             {
                 var name = account[UserNameKey] as string;
                 // Convert.ToInt64 accepts any numeric JSON type for the token balance.
-                var token = Convert.ToInt64(account[BalanceKey]);
+                var balance = Convert.ToInt64(account[BalanceKey]);
                 // The direct unboxing cast only works when the value is boxed as a long; an int or
                 // double throws InvalidCastException.
                 var oodles = account.ContainsKey(OodlesBalanceKey) ? (long?) account[OodlesBalanceKey] : null;
-                item = new UserAccount(name, token, oodles, account[UserContextKey] as string);
+                item = new UserAccount(name, balance, oodles, account[UserContextKey] as string);
                 // Two accounts with the same context, ignoring case, make Add throw
                 // ArgumentException.
                 UserAccountLookup.Add(item.UserContext, item);

@@ -331,30 +331,30 @@ namespace Raltero.Network
 			{
 				long[] spinnerData = null;
 
-				var sdata = GetUserValue<object>(SpinnerDataKey, null);
+				var storedData = GetUserValue<object>(SpinnerDataKey, null);
 
-				if(sdata != null)
+				if(storedData != null)
 				{
 					// Server sends either a comma-separated string or a single number; both become
 					// an array.
-					if(sdata.GetType() == typeof(string))
+					if(storedData.GetType() == typeof(string))
 					{
-						var datas = (sdata as string).Split(',');
-						if(datas != null && datas.Length >0)
+						var parts = (storedData as string).Split(',');
+						if(parts != null && parts.Length >0)
 						{
-							spinnerData = new long[datas.Length];
-							for (int i = 0; i < datas.Length; i++) 
+							spinnerData = new long[parts.Length];
+							for (int i = 0; i < parts.Length; i++) 
 							{
 								// Int64.Parse throws FormatException on an empty or non-numeric
 								// entry, for example from a trailing comma.
-								spinnerData[i] = Int64.Parse(datas[i]);
+								spinnerData[i] = Int64.Parse(parts[i]);
 							}
 						}
 					}
-					else if(sdata.GetType() == typeof(Int64))
+					else if(storedData.GetType() == typeof(Int64))
 					{
 						spinnerData = new long[1];
-						spinnerData[0] = (Int64) sdata;
+						spinnerData[0] = (Int64) storedData;
 					}
 				}
 
