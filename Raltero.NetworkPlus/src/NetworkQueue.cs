@@ -40,8 +40,7 @@ namespace Raltero.NetworkPlus
         /// </summary>
         protected override void OnComplete(IQueueOperation operation)
         {
-            var networkOp = operation as NetworkRequest;
-            ResponseQueue.Insert(networkOp);
+            ResponseQueue.Insert(operation as NetworkRequest);
         }
 
         private ThreadSafeQueue<NetworkRequest> ResponseQueue

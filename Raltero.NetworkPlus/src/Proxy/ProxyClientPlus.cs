@@ -109,11 +109,11 @@ namespace Raltero.NetworkPlus.Proxy
         /// </summary>
         private AsyncCallResult GenericProxyResponseHandler(RalteroProxyFormRequest proxyRequest)
         {
-            string auditAction;
-            var asyncResult = proxyRequest.RequestHandler.CreateResult(proxyRequest.ProxyResponse, out auditAction);
+            string auditDescription;
+            var asyncResult = proxyRequest.RequestHandler.CreateResult(proxyRequest.ProxyResponse, out auditDescription);
             if (asyncResult.HasResult )
             {
-                AuditHelper.Audit(proxyRequest.RequestHandler.AuditSeverity, proxyRequest.RequestHandler.AuditAction, AnalyticEventVerb.Success, auditAction);
+                AuditHelper.Audit(proxyRequest.RequestHandler.AuditSeverity, proxyRequest.RequestHandler.AuditAction, AnalyticEventVerb.Success, auditDescription);
             }
             else
             {

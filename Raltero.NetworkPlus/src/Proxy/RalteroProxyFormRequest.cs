@@ -64,8 +64,8 @@ namespace Raltero.NetworkPlus.Proxy
                 ProxyResponse = new ProxyClientResponse(new ProxyClientException("Proxy Request Error: " + RequestHandler.GetType().Name, result.Exception));
             }
             
-            string actionName;
-            var proxyResult = RequestHandler.CreateResult(ProxyResponse, out actionName);
+            string auditDescription;
+            var proxyResult = RequestHandler.CreateResult(ProxyResponse, out auditDescription);
             if ( AuditHelper != null )
             {
                 AuditHelper.AuditDebug(RequestHandler.AuditAction, ProxyClient.RawResponseVerb, ProxyResponse.RawResponse);
@@ -80,8 +80,8 @@ namespace Raltero.NetworkPlus.Proxy
         protected override AsyncCallResult CreateResponse (Exception ex)
         {
             ProxyResponse = new ProxyClientResponse(new ProxyClientException("Proxy Request Error: " + RequestHandler.GetType().Name, ex));
-            string actionName;
-            return RequestHandler.CreateResult(ProxyResponse, out actionName);
+            string auditDescription;
+            return RequestHandler.CreateResult(ProxyResponse, out auditDescription);
         }
         #endregion
 
