@@ -63,7 +63,7 @@ namespace Raltero.SideLoading
         {
 
             // Only these fields are validated here, so a null minimumVersion is accepted and size
-            // is not checked; whether these checks throw is up to Validation, which is not shown.
+            // is not checked.
             Validation.CheckString(name, "name");
             Validation.CheckString(contentPath, "contentPath");
             Validation.CheckString(fileType, "fileType");

@@ -203,11 +203,11 @@ namespace Raltero.SideLoading
 
         public void Pause(bool pause)
         {
-            foreach (DownloadItem di in DownloadItems)
+            foreach (DownloadItem downloadItem in DownloadItems)
             {
-                if (di.DownloadClient != null)
+                if (downloadItem.DownloadClient != null)
                 {
-                    di.DownloadClient.Pause(pause);
+                    downloadItem.DownloadClient.Pause(pause);
                 }
             }
         }

@@ -101,7 +101,7 @@ namespace Raltero.SideLoading
             {
                 // Zero items give a rate of 0, avoiding division by zero; e.g. 3 completed and 1
                 // failed give 0.75.
-                return TotalItems > 0 ? ((float)CompletedItems/(float)TotalItems) : 0;
+                return TotalItems > 0 ? ((float)CompletedItems/TotalItems) : 0;
             }
         }
 
@@ -109,7 +109,7 @@ namespace Raltero.SideLoading
         {
             get
             {
-                return TotalItems > 0 ? ((float) NonCompletedItems/(float) TotalItems) : 0;
+                return TotalItems > 0 ? ((float) NonCompletedItems/TotalItems) : 0;
             }
         }
 
