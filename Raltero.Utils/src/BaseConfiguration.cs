@@ -105,7 +105,7 @@ namespace Raltero.Utils
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
         {
             // Modifying the store while enumerating throws InvalidOperationException.
-            return ((IEnumerable<KeyValuePair<string, object>>)ConfigurationData).GetEnumerator();
+            return ConfigurationData.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -31,11 +31,10 @@ namespace Raltero.Utils
 		/// </summary>
 		public static byte[] ReadFile(string filePath)
 		{
-			string mainFile = filePath;
 			string backupFile = filePath + TemporarySuffix;
 
 			// Only if the main file exists do at attempt to read
-			if (File.Exists(mainFile))
+			if (File.Exists(filePath))
 			{
 				byte[] backupFileData;
 				byte[] mainFileData;
@@ -48,7 +47,7 @@ namespace Raltero.Utils
 					return backupFileData;
 				}
 
-				if (ReadFileWithChecksum(mainFile, out mainFileData))
+				if (ReadFileWithChecksum(filePath, out mainFileData))
 				{
 					return mainFileData;
 				}

@@ -112,15 +112,15 @@ namespace Raltero.Utils.Collections
         {
             // Date and time values are stored as ticks by the indexer. The result has
             // DateTimeKind.Unspecified whatever Kind was saved.
-            var ticksKey = GetPropertyAsInt64(key, defaultValue.Ticks);
-            return new DateTime(ticksKey);
+            var ticks = GetPropertyAsInt64(key, defaultValue.Ticks);
+            return new DateTime(ticks);
         }
 
         public TimeSpan GetPropertyAsTimeSpan(string key, TimeSpan defaultValue)
         {
-            var ticksKey = GetPropertyAsInt64(key, defaultValue.Ticks);
+            var ticks = GetPropertyAsInt64(key, defaultValue.Ticks);
             // Example: TimeSpan.FromSeconds(1) is stored as 10000000 ticks and read back the same.
-            return new TimeSpan(ticksKey);
+            return new TimeSpan(ticks);
         }
 
         public DateTime? GetPropertyAsDateTime(string key)

@@ -78,28 +78,28 @@ namespace Raltero.Utils.Json
 				return deserializeMethodInfo.Invoke(null, new object[] { values });
 			}
 
-			ConstructorInfo cInfo = type.GetConstructor(
+			ConstructorInfo constructorInfo = type.GetConstructor(
 				BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
 				null,
 				new Type[] { typeof(Dictionary<string, object>) },
 				null);
 
-			if (cInfo != null)
+			if (constructorInfo != null)
 			{
-				return cInfo.Invoke(new object[] { values });
+				return constructorInfo.Invoke(new object[] { values });
 			}
 
 			if (typeof(IJsonSerialization).IsAssignableFrom(type))
 			{
-				cInfo = type.GetConstructor(
+				constructorInfo = type.GetConstructor(
 					BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
 					null,
 					new Type[0],
 					null);
 
-				if (cInfo != null)
+				if (constructorInfo != null)
 				{
-					IJsonSerialization result = cInfo.Invoke(new object[0]) as IJsonSerialization;
+					IJsonSerialization result = constructorInfo.Invoke(new object[0]) as IJsonSerialization;
 					result.Deserialize(values);
 					return result;
 				}
@@ -137,28 +137,28 @@ namespace Raltero.Utils.Json
 				return (T)deserializeMethodInfo.Invoke(null, new object[] { values });
 			}
 
-			ConstructorInfo cInfo = type.GetConstructor(
+			ConstructorInfo constructorInfo = type.GetConstructor(
 				BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
 				null,
 				new Type[] { typeof(Dictionary<string, object>) },
 				null);
 
-			if (cInfo != null)
+			if (constructorInfo != null)
 			{
-				return (T)cInfo.Invoke(new object[] { values });
+				return (T)constructorInfo.Invoke(new object[] { values });
 			}
 
 			if (typeof(IJsonSerialization).IsAssignableFrom(type))
 			{
-				cInfo = type.GetConstructor(
+				constructorInfo = type.GetConstructor(
 					BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
 					null,
 					new Type[0],
 					null);
 
-				if (cInfo != null)
+				if (constructorInfo != null)
 				{
-					IJsonSerialization result = cInfo.Invoke(new object[0]) as IJsonSerialization;
+					IJsonSerialization result = constructorInfo.Invoke(new object[0]) as IJsonSerialization;
 					result.Deserialize(values);
 					// The cast through object is needed because the compiler cannot convert
 					// IJsonSerialization directly to an unconstrained T.
@@ -181,7 +181,7 @@ namespace Raltero.Utils.Json
 		/// </summary>
 		private static Dictionary<string, object> SerializeProperties(object toBeSerialized)
 		{
-			Dictionary<string, object> json_dict = new Dictionary<string, object>();
+			Dictionary<string, object> jsonDictionary = new Dictionary<string, object>();
 			PropertyInfo[] properties = toBeSerialized.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
 
 			foreach (PropertyInfo pi in properties)
@@ -195,11 +195,11 @@ namespace Raltero.Utils.Json
 				
 				if (value != null)
 				{
-					object[] JsonEncodeAsStringAttr = pi.GetCustomAttributes(typeof(JsonEncodeAsStringAttribute), false);
+					object[] encodeAsStringAttributes = pi.GetCustomAttributes(typeof(JsonEncodeAsStringAttribute), false);
 
-					if (JsonEncodeAsStringAttr != null && JsonEncodeAsStringAttr.Length > 0)
+					if (encodeAsStringAttributes != null && encodeAsStringAttributes.Length > 0)
 					{
-						json_dict.Add(GetKeyName(pi), value.ToString());
+						jsonDictionary.Add(GetKeyName(pi), value.ToString());
 						continue;
 					}
 
@@ -218,10 +218,10 @@ namespace Raltero.Utils.Json
 						value = (int)value;
 					}
 
-					json_dict.Add(GetKeyName(pi), JsonEncoder.JsonEncode(value));
+					jsonDictionary.Add(GetKeyName(pi), JsonEncoder.JsonEncode(value));
 				}
 			}
-			return json_dict;
+			return jsonDictionary;
 		}
 
 		private static bool IsIgnored(PropertyInfo propertyInfo)
@@ -339,13 +339,13 @@ namespace Raltero.Utils.Json
 			else if (kvp.Value is  IList<object> )
 			{
 				sb.AppendFormat("{0}{1}[", indent, GetKeyName(kvp.Key));
-				IList<object> myList = kvp.Value as IList<object>;
+				IList<object> items = kvp.Value as IList<object>;
 				int listCount = 0;
 				// List elements are indented two spaces beyond their list.
 				int newIndentLevel = indentLevel + 2;
 				string newIndent = new string(' ', newIndentLevel);
 				
-				foreach (object value in myList)
+				foreach (object value in items)
 				{
 					if (listCount++ > 0)
 					{

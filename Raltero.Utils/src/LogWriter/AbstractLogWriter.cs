@@ -227,7 +227,7 @@ namespace Raltero.Utils.LogWriter
 						stackFrame.GetMethod().DeclaringType.Namespace != null &&
 						// Don't log our logWriter interface
 						!stackFrame.GetMethod().DeclaringType.Namespace.Equals(typeof(ILogWriter).Namespace) &&
-						(stackFrame.GetMethod().DeclaringType.Namespace.StartsWith("Raltero") || stackFrame.GetMethod().DeclaringType.Namespace.StartsWith("Raltero")) &&
+						stackFrame.GetMethod().DeclaringType.Namespace.StartsWith("Raltero") &&
 						// Don't log a component exception or our internal logging methods 
 						!stackFrame.GetMethod().DeclaringType.Name.Equals("ComponentException") &&
 						!stackFrame.GetMethod().Name.StartsWith("Log") &&

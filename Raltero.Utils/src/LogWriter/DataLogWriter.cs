@@ -13,7 +13,7 @@ namespace Raltero.Utils.LogWriter
 		/// The buffer is never cleared, so each flush rewrites the whole accumulated log.
 		/// </summary>
 		private IList<byte> dataToWrite;
-		string FilePath;
+		string filePath;
 		bool shouldFlush;
 		byte? dataDelimiter;
 		bool autoFlush;
@@ -26,7 +26,7 @@ namespace Raltero.Utils.LogWriter
 			: base(name, DefaultLogLevel) 
 		{
 			dataToWrite = new List<byte>();
-			this.FilePath = filePath;
+			this.filePath = filePath;
 			this.autoFlush = autoFlush;
 			OnLogEvent(LogWriterEventType.Opened);
 			shouldFlush = false;
@@ -74,7 +74,7 @@ namespace Raltero.Utils.LogWriter
 			{
 				byte[] fileBytesToWrite = new byte[dataToWrite.Count];
 				dataToWrite.CopyTo(fileBytesToWrite, 0);
-				FileIOHelper.WriteFile(FilePath, fileBytesToWrite);
+				FileIOHelper.WriteFile(filePath, fileBytesToWrite);
 				
 				shouldFlush = false;
 			}

@@ -28,7 +28,7 @@ namespace Raltero.Utils.LogWriter
 
         public string FormatEvent( LoggedMessageEventArgs loggedMessage )
         {
-            string msgFormat;
+            string formattedMessage;
             // The thread id is that of the formatting thread, which may differ from the thread
             // that logged the event.
             int threadId = Thread.CurrentThread.ManagedThreadId;
@@ -39,7 +39,7 @@ namespace Raltero.Utils.LogWriter
             {
                 if ( loggedMessage.Message != null )
                 {
-                    msgFormat = string.Format( CultureInfo.CurrentCulture, "[{0}] {1} [{2}] - {3}: {4}.{5}: {6} ({7})",
+                    formattedMessage = string.Format( CultureInfo.CurrentCulture, "[{0}] {1} [{2}] - {3}: {4}.{5}: {6} ({7})",
                         loggedMessage.Timestamp.ToLocalTime(), loggedMessage.Category, threadId,
                         loggedMessage.LogSeverity, loggedMessage.StackFrame.GetMethod().DeclaringType.FullName,
                         loggedMessage.StackFrame.GetMethod().Name,
@@ -47,7 +47,7 @@ namespace Raltero.Utils.LogWriter
                 }
                 else
                 {
-                    msgFormat = string.Format( CultureInfo.CurrentCulture, "[{0}] {1} [{2}] - {3}: {4}.{5}: {6}",
+                    formattedMessage = string.Format( CultureInfo.CurrentCulture, "[{0}] {1} [{2}] - {3}: {4}.{5}: {6}",
                         loggedMessage.Timestamp.ToLocalTime(), loggedMessage.Category, threadId,
                         loggedMessage.LogSeverity, loggedMessage.StackFrame.GetMethod().DeclaringType.FullName,
                         loggedMessage.StackFrame.GetMethod().Name,
@@ -56,19 +56,19 @@ namespace Raltero.Utils.LogWriter
             }
             else if ( loggedMessage.LogSeverity == LogSeverity.Always || loggedMessage.LogSeverity == LogSeverity.Info )
             {
-                msgFormat = string.Format( CultureInfo.CurrentCulture, "[{0}] {1} [{2}]: {3}",
+                formattedMessage = string.Format( CultureInfo.CurrentCulture, "[{0}] {1} [{2}]: {3}",
                     loggedMessage.Timestamp.ToLocalTime(), loggedMessage.Category, threadId, loggedMessage.Message );
             }
             else
             {
-                msgFormat = string.Format( CultureInfo.CurrentCulture, "[{0}] {1} [{2}] - {3}: {4}.{5}: {6}",
+                formattedMessage = string.Format( CultureInfo.CurrentCulture, "[{0}] {1} [{2}] - {3}: {4}.{5}: {6}",
                     loggedMessage.Timestamp.ToLocalTime(), loggedMessage.Category, threadId,
                     loggedMessage.LogSeverity, loggedMessage.StackFrame.GetMethod().DeclaringType.FullName,
                     loggedMessage.StackFrame.GetMethod().Name,
                     loggedMessage.Message );
             }
 
-            return msgFormat;
+            return formattedMessage;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Raltero.Utils.LogWriter
         /// <summary>
         /// The value is kept but there is no getter, so custom data cannot be read back.
         /// </summary>
-        private object _csData;
+        private object customEventData;
 
         public LoggedMessageEventArgs( string category, Exception logException, string message,
             LogSeverity logSeverity, DateTime timestamp, StackFrame stackFrame, bool isLogged )
@@ -56,7 +56,7 @@ namespace Raltero.Utils.LogWriter
 
         private object CustomEventData
         {
-            set { _csData = value; }
+            set { customEventData = value; }
         }
 
         public StackFrame StackFrame { get; private set; }

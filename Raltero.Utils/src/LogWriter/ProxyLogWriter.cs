@@ -40,15 +40,15 @@ namespace Raltero.Utils.LogWriter
         protected override void LogMessage( Exception exception, string message, LogSeverity msgLevel )
         {
             bool log = ShouldLog( msgLevel );
-            LoggedMessageEventArgs wse = new LoggedMessageEventArgs(
+            LoggedMessageEventArgs loggedMessage = new LoggedMessageEventArgs(
                 Name, exception, message,
                 msgLevel, DateTime.UtcNow, FindStackFrame( ), log );
 
-            LogMessage( wse, null );
+            LogMessage( loggedMessage, null );
 			
 			if ( BaseLogWriter != null )
 			{
-				BaseLogWriter.LogMessage( wse, EventFormatter );
+				BaseLogWriter.LogMessage( loggedMessage, EventFormatter );
 			}
         }
 

@@ -38,7 +38,7 @@ namespace Raltero.Utils.Net
 			bufferSize = Math.Max( bufferSize, DefaultBufferSize );
 			readBuffer = new byte[bufferSize];
 			// Starts signalled, so reads are not paused.
-			mre = new ManualResetEvent(true );
+			resumeEvent = new ManualResetEvent(true );
 		}
 
 		public void Init( string url, IDataReceiver dataReceiver, DateTime ifModifiedSince )
@@ -101,19 +101,19 @@ namespace Raltero.Utils.Net
 		}
 		
 		// a manual event to stop and resume a paused download
-		private ManualResetEvent mre;
+		private ManualResetEvent resumeEvent;
 		
 		public void Pause( bool pause )
 		{
 			if ( pause )
 			{
-				// Pause takes effect at the next read callback, which blocks on mre and holds a
+				// Pause takes effect at the next read callback, which blocks on resumeEvent and holds a
 				// thread-pool thread while paused.
-				mre.Reset();
+				resumeEvent.Reset();
 			}
 			else
 			{
-				mre.Set();
+				resumeEvent.Set();
 			}
 		
 		}
@@ -281,7 +281,7 @@ namespace Raltero.Utils.Net
 				CheckCancel();
 				// Blocks here while paused; the chunk already received is held until the download
 				// is resumed.
-				mre.WaitOne();
+				resumeEvent.WaitOne();
 				int bytesRead = ResponseStream.EndRead( asyncResult );
 				
 				// A zero-byte read marks end of stream; a cancel requested at that point still

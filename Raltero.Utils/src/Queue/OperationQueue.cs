@@ -259,7 +259,7 @@ namespace Raltero.Utils.Queue
 				operation.BeginRetries();
 
 				// Sleep before continuing in processing this request, if we are a serial.
-				if ( this.QueuePolicy.IsSerial || this.QueuePolicy.RetryWait == 0 )
+				if ( this.QueuePolicy.IsSerial || this.QueuePolicy.RetryWait == RetryWaitSemantics.Enabled )
 				{
 					// retryTimeout is read without a null check, so a policy that rejects a result
 					// must always supply a timeout.

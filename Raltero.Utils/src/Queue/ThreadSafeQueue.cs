@@ -67,8 +67,7 @@ namespace Raltero.Utils.Queue
 
 			try
 			{
-				var waitMaxWaitTime = maxWaitTime;
-				ActionCallback insertionTimeoutMaker = () => { throw new QueueFullException( string.Format( "The queue '{0}' is full", this.Name ) ); };
+				ActionCallback onInsertTimeout = () => { throw new QueueFullException( string.Format( "The queue '{0}' is full", this.Name ) ); };
 				// Loop until we either hit the timeout, get the queue or the queue is at capacity.
 				do
 				{
@@ -78,11 +77,9 @@ namespace Raltero.Utils.Queue
 						throw new QueueClosedException();
 					}
 
-					var queueLock = this.ReadWriteLock;
-					var queueMaxWaitTime = maxWaitTime;
 					// A zero timeout skips this throw, so a nonblocking call still tries once with
 					// a zero lock wait.
-					ActionCallback exceptionMaker = () =>
+					ActionCallback onLockTimeout = () =>
 					{
 						// Just bail if there was no wait time.
 						if ( !timeout.HasValue || timeout > TimeSpan.Zero )
@@ -92,11 +89,11 @@ namespace Raltero.Utils.Queue
 					};
 
 					// If we have not timed out, wait for the queue lock.
-					var waitTime = CalculateWaitTime( queueMaxWaitTime, exceptionMaker);
+					var waitTime = CalculateWaitTime( maxWaitTime, onLockTimeout);
 
 					// If the lock is not acquired in time, this throws ApplicationException, which
 					// the outer catch rewraps as QueueFullException.
-					queueLock.AcquireWriterLock( waitTime );
+					this.ReadWriteLock.AcquireWriterLock( waitTime );
 
 					try
 					{
@@ -118,7 +115,7 @@ namespace Raltero.Utils.Queue
 
 					// Wait for a change then try again.
 					}
-				while ( WaitForQueueChange( TimeSpan.FromMilliseconds( CalculateWaitTime( waitMaxWaitTime, insertionTimeoutMaker ) ) ) );
+				while ( WaitForQueueChange( TimeSpan.FromMilliseconds( CalculateWaitTime( maxWaitTime, onInsertTimeout ) ) ) );
 
 				// Throw a timeout exception since we hit this timeout.
 				throw new QueueFullException( string.Format( "The queue '{0}' is full", this.Name ) );
@@ -183,8 +180,7 @@ namespace Raltero.Utils.Queue
 
 			try
 			{
-				var waitMaxWaitTime = maxWaitTime;
-				ActionCallback timeoutMaker = () => { throw new QueueEmptyException( string.Format( "The queue '{0}' is empty", this.Name ) ); };
+				ActionCallback onGetTimeout = () => { throw new QueueEmptyException( string.Format( "The queue '{0}' is empty", this.Name ) ); };
 				// Loop until we either hit the timeout or get an item from the queue.
 				do
 				{
@@ -195,9 +191,7 @@ namespace Raltero.Utils.Queue
 					}
 
 					// If we have not timed out, wait for the queue lock.
-					var queueLock = this.ReadWriteLock;
-					var queueMaxWaitTime = maxWaitTime;
-					ActionCallback exceptionMaker = () =>
+					ActionCallback onLockTimeout = () =>
 					{
 						// Just bail if there was no wait time.
 						if ( !timeout.HasValue || timeout > TimeSpan.Zero )
@@ -205,11 +199,11 @@ namespace Raltero.Utils.Queue
 							throw new QueueEmptyException( string.Format( "The queue '{0}' is empty", this.Name ) );
 						}
 					};
-					var waitTime = CalculateWaitTime( queueMaxWaitTime, exceptionMaker );
+					var waitTime = CalculateWaitTime( maxWaitTime, onLockTimeout );
 
 					// A lock timeout raises ApplicationException, which is rewrapped as
 					// QueueEmptyException below.
-					queueLock.AcquireWriterLock( waitTime );
+					this.ReadWriteLock.AcquireWriterLock( waitTime );
 
 					try
 					{
@@ -229,7 +223,7 @@ namespace Raltero.Utils.Queue
 
 					// Wait for a change then try again.
 				}
-				while ( WaitForQueueChange( TimeSpan.FromMilliseconds( CalculateWaitTime( waitMaxWaitTime, timeoutMaker ) ) ) );
+				while ( WaitForQueueChange( TimeSpan.FromMilliseconds( CalculateWaitTime( maxWaitTime, onGetTimeout ) ) ) );
 
 				// Throw a timeout exception since we hit this timeout.
 				throw new QueueEmptyException( string.Format( "The queue '{0}' is empty", this.Name ) );

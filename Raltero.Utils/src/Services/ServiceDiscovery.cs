@@ -84,8 +84,8 @@ namespace Raltero.Utils.Services
 		{
 			// The caller must confirm the key exists, because the indexer throws
 			// KeyNotFoundException otherwise.
-			var serviceFaceless = services[serviceType];
-			var extendableService = serviceFaceless as IServiceExtender;
+			var service = services[serviceType];
+			var extendableService = service as IServiceExtender;
 			// The service is unregistered before OnStop, so it stays removed even if OnStop
 			// throws.
 			services.Remove( serviceType );
@@ -103,7 +103,7 @@ namespace Raltero.Utils.Services
 				// to the caller after the event.
 				if ( serviceRemovedListeners != null )
 				{
-					EventHelpers.FireEvent( serviceRemovedListeners, this, new ServiceChangeEventArgs( serviceType, serviceFaceless ) );
+					EventHelpers.FireEvent( serviceRemovedListeners, this, new ServiceChangeEventArgs( serviceType, service ) );
 				}
 			}
 		}
