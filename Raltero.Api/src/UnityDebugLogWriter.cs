@@ -50,7 +50,7 @@ namespace Raltero.Api
         {
         }
 
-        private const int MaxInfoLevel = 200;
-        private const int MinErrorLevel = 400;
+        private const int MaxInfoLevel = (int)SeverityLevel.Info;
+        private const int MinErrorLevel = (int)SeverityLevel.Error;
     }
 }
